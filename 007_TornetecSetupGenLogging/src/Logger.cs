@@ -255,9 +255,8 @@ namespace Tornetec.SetupGen.Logging
                         throw new ArgumentException("The parameter fileName must not be empty.", ParameterFilename);
                     }
 
-                    // The file rule turns final only when the XML rule will follow it in the same
-                    // call.
-                    var stopProcessing = (logMode & Modes.XmlFile) == Modes.XmlFile;
+                    // The file rule turns final only when no XML rule follows it in the same call.
+                    var stopProcessing = !((logMode & Modes.XmlFile) == Modes.XmlFile);
                     this.EnableFileLogging(fileName, stopProcessing);
                 }
 
@@ -342,7 +341,7 @@ namespace Tornetec.SetupGen.Logging
                         throw new ArgumentException("The parameter fileName must not be empty.", ParameterFilename);
                     }
 
-                    var stopProcessing = (logMode & Modes.XmlFile) == Modes.XmlFile;
+                    var stopProcessing = !((logMode & Modes.XmlFile) == Modes.XmlFile);
                     this.EnableFileLogging(fileName, stopProcessing);
                 }
 
@@ -1491,10 +1490,8 @@ namespace Tornetec.SetupGen.Logging
 
                 if (stop)
                 {
-                    // When the XML target is also enabled, this rule is marked final, so events
-                    // the file rule matches stop here instead of also reaching the XML rule added
-                    // after it. In Modes.All this argument is false, so the same event goes to
-                    // both files.
+                    // Without an XML target this rule is marked final. When the XML target is also
+                    // enabled, this argument is false, so the same event goes to both files.
                     this.logRuleFile.Final = true;
                 }
 
@@ -1527,6 +1524,7 @@ namespace Tornetec.SetupGen.Logging
 
             this.targetXmlFile = new FileTarget();
             this.targetXmlFile.FileName = filename;
+            this.LogFileXml = filename;
             this.logConfig.AddTarget("xml", this.targetXmlFile);
 
             // The layout is set after the target is added to the configuration. That works because

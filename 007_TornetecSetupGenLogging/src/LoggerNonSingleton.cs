@@ -35,7 +35,7 @@ namespace Tornetec.SetupGen.Logging
         private LoggingRule logRuleConsole;
         private LoggingRule logRuleFile;
         private LoggingRule logRuleXml;
-        private Logger logger;
+        private NLog.Logger logger;
 
         #endregion
 
@@ -1581,6 +1581,7 @@ namespace Tornetec.SetupGen.Logging
                 try
                 {
                     oldFilename = LogFile;
+                    targetFile.FileName = fileName;
                     LogFile = fileName;
                     okay = true;
                 }
@@ -1755,30 +1756,31 @@ namespace Tornetec.SetupGen.Logging
 
         #endregion
 
-        #region Enum Modes
-
-        /// <summary>
-        /// Logging modes.
-        /// </summary>
-        [Serializable]
-        public enum Modes
-        {
-            /// <summary>
-            /// With Null, Init adds no targets, so events logged afterwards go nowhere.
-            /// </summary>
-            Null = 0,
-            /// <summary>
-            /// Flag values. Modes can be combined with |, and Init tests each bit separately.
-            /// </summary>
-            Console = 1,
-            File = 2,
-            XmlFile = 4,
-            /// <summary>
-            /// Value 7. Init has a dedicated path for it, which requires both file names.
-            /// </summary>
-            All = Console | File | XmlFile
-        }
-
-        #endregion
     }
+
+    #region Enum Modes
+
+    /// <summary>
+    /// Logging modes.
+    /// </summary>
+    [Serializable]
+    public enum Modes
+    {
+        /// <summary>
+        /// With Null, Init adds no targets, so events logged afterwards go nowhere.
+        /// </summary>
+        Null = 0,
+        /// <summary>
+        /// Flag values. Modes can be combined with |, and Init tests each bit separately.
+        /// </summary>
+        Console = 1,
+        File = 2,
+        XmlFile = 4,
+        /// <summary>
+        /// Value 7. Init has a dedicated path for it, which requires both file names.
+        /// </summary>
+        All = Console | File | XmlFile
+    }
+
+    #endregion
 }
