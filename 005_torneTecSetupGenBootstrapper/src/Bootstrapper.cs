@@ -107,7 +107,7 @@ internal class Bootstrapper
           Logger.Instance.LogInfoMessage($"Temporary logging dir is: <{Helpers.LoggingDirFullName}>");
           Logger.Instance.LogTraceMessage($"Temporary Logfile is: \"{Logger.Instance.LogFile}\"");
 
-          SystemInfo.OsInformation osInfo = new SystemInfo.OsInformation();
+          torneTec.SetupGen.Helpers.SystemInfo.OsInformation osInfo = new torneTec.SetupGen.Helpers.SystemInfo.OsInformation();
           Logger.Instance.LogInfoMessage($"Operating System is: \"{OsInfo.GetOSString()}\" - \"{osInfo.Caption}\" ({osInfo.Version})");
           Logger.Instance.LogTraceMessage($"Argument line has {args.Length} parameter(s): \"{argumentsBuilder.ToString()}\"");
         
@@ -884,9 +884,9 @@ internal class Bootstrapper
         if (mainArpEntries != null)
         {
           Logger.Instance.LogInfoMessage("The product is already installed {0} times.", mainArpEntries.Count);
-          // Another instance may only be added when InfoStore has Transformations set to a value
-          // other than "0".
-          if (!Globals.InfoStore.Info.ContainsKey("Transformations") || ("0" == Globals.InfoStore.Info["Transformations"]))
+          // Another instance may only be added when the packages enable Transformations (the
+          // property is then "1").
+          if ("1" != Globals.Properties.GetProperty("Transformations"))
           {
             Logger.Instance.LogErrorMessage("The product is already {0} times installed, but the installation of product transformations is not enabled.", mainArpEntries.Count);
             bootstrapperMainReturn = -10;
@@ -1948,6 +1948,7 @@ internal class Bootstrapper
     else
     {
       Logger.Instance.LogTraceMessage("No specific features requested, pre selecting all.");
+      Datastores.KeyStore2.SelectAllFeatures();
     }
 
     Logger.Instance.LogTraceMessage("Finished processing the command line supplied features to be installed in the global feature store:");
@@ -2027,11 +2028,11 @@ internal class Bootstrapper
       Logger.Instance.LogErrorMessage("Error installing the msi files. Exception: \"{0}\".", ex.Message);
       Logger.Instance.LogErrorMessage("Stack trace: {0}", Logger.Instance.GetFullStackTrace(ex));
     }
-    // A null or empty result counts as failure, including after a caught exception. This adds a
-    // further error level of 100.
+    // A null or empty result counts as failure, including after a caught exception; it sets the
+    // PreMsi error level (-100).
     if (string.IsNullOrEmpty(installResult))
     {
-      ErrorState.PreMsiErrorLevel_3 = 100;
+      ErrorState.PreMsiErrorLevel_3 = -100;
       Logger.Instance.LogErrorMessage("Error installing the msi files. Can't continue.");
       return;
     }
@@ -2062,6 +2063,8 @@ internal class Bootstrapper
       }
 
       Globals.Properties.AddProperty("_BsRollback", "1");
+      Globals.Properties.DeleteProperty("_BsInstall");
+      Globals.Properties.AddProperty("_BsUninstall", "1");
       DoModifyRepairOrUninstall(productCode);
       return;
     }
@@ -2069,9 +2072,8 @@ internal class Bootstrapper
     //If Everything went fine, Helpdesk icon in Startmenue needs to be created and default files in application data and ProgramData should be copied:
     Globals.SaveGlobalSettings();
 
-    // The HelpDesk shortcut is only created when the executable was installed. DSDOKUTARGET is
-    // expected to end with a separator.
-    string exeTargetName = Globals.Properties.GetProperty("DSDOKUTARGET") + "torneTecHelpDesk.exe";
+    // The HelpDesk shortcut is only created when the executable was installed.
+    string exeTargetName = Path.Combine(Globals.Properties.GetProperty("DSDOKUTARGET"), "torneTecHelpDesk.exe");
     if (new FileInfo(exeTargetName).Exists)
     {
       ShellLink myShellLink = new ShellLink();

@@ -6,6 +6,7 @@ using System.Reflection;
 using Tornetec.SetupGen.Logging;
 using torneTec.SetupGen.Bootstrapper.ErrorStates;
 using torneTec.SetupGen.Helpers;
+using Console = System.Console;
 using torneTec.SetupGen.Helpers.MsiGuid;
 
 namespace torneTec.SetupGen.Bootstrapper.CommandLineOptions
@@ -537,24 +538,25 @@ namespace torneTec.SetupGen.Bootstrapper.CommandLineOptions
                         CmdParams[iCmd] = "true";
                     }
 
-                    // This normalisation runs after every option, not only after --repair, so an
-                    // invalid repair code fails as soon as it has been set. Adding braces is
+                    // This normalisation runs after every option, for each product code option, so
+                    // an invalid code fails as soon as it has been set. Adding braces is
                     // idempotent: both "ABC" and "{ABC}" become "{ABC}" before the GUID check.
-                    if (!string.IsNullOrEmpty(CmdParams[CmdRepair]))
+                    foreach (string cmdProductCode in new[] { CmdRepair, CmdModify, CmdUnInstall })
+                    if (!string.IsNullOrEmpty(CmdParams[cmdProductCode]))
                     {
-                        if (!(CmdParams[CmdRepair].StartsWith("{")))
+                        if (!(CmdParams[cmdProductCode].StartsWith("{")))
                         {
-                            CmdParams[CmdRepair] = "{" + CmdParams[CmdRepair];
+                            CmdParams[cmdProductCode] = "{" + CmdParams[cmdProductCode];
                         }
 
-                        if (!(CmdParams[CmdRepair].EndsWith("}")))
+                        if (!(CmdParams[cmdProductCode].EndsWith("}")))
                         {
-                            CmdParams[CmdRepair] = CmdParams[CmdRepair] + "}";
+                            CmdParams[cmdProductCode] = CmdParams[cmdProductCode] + "}";
                         }
                         Guid guidResult;
-                        if (!(MsiGuid.IsGuid(CmdParams[CmdRepair], out guidResult)))
+                        if (!(MsiGuid.IsGuid(CmdParams[cmdProductCode], out guidResult)))
                         {
-                            Logger.Instance.LogErrorMessage("Invalid GUID in command line: " + CmdParams[CmdRepair]);
+                            Logger.Instance.LogErrorMessage("Invalid GUID in command line: " + CmdParams[cmdProductCode]);
                             return false;
                         }
                     }

@@ -15,8 +15,8 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores {
   using System.IO;
   using Tornetec.SetupGen.Logging;
   using DataStores.Exceptions;
-  using Bootstrapper.ErrorStates;
-  using Bootstrapper.CommandLineOptions;
+  using torneTec.SetupGen.Bootstrapper.ErrorStates;
+  using torneTec.SetupGen.Bootstrapper.CommandLineOptions;
   using Resources = UserInterface.Forms.Resources;
   using torneTec.SetupGen.Helpers;
 

@@ -21,8 +21,8 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores {
     /// </summary>
     /// <param name="commandOutput">Content to be analysed</param>
     /// <param name="validCommandLines">string container all successfully identified stringss</param>
-    /// <param name="shortError">Last short error</param>
-    /// <param name="longError">Last long error</param>
+    /// <param name="shortError">Short errors of all Error lines</param>
+    /// <param name="longError">Long errors of all Error lines</param>
     /// <returns>false -> error</returns>
     public static bool InterpretCommandOutput(string commandOutput, out string validCommandLines, out string shortError, out string longError) {
 
@@ -50,9 +50,13 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores {
         ++lineNum;
         Logger.Instance.LogTraceMessage("  Line {0}: \"{1}\"", lineNum, line);
 
-        // Each call clears both errors before it looks at the line, so the errors returned are
-        // those of the last line examined.
-        if (InterpretCommandOutputLine(line, out shortError, out longError)) {
+        // The errors of every line are collected, so an Error line is kept when valid lines
+        // follow it.
+        string lineShortError;
+        string lineLongError;
+        if (InterpretCommandOutputLine(line, out lineShortError, out lineLongError)) {
+          shortError += lineShortError;
+          longError += lineLongError;
           collectedValidCommandLines.AppendLine(line);
           line = trLines.ReadLine();
         }
@@ -65,7 +69,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores {
       validCommandLines = collectedValidCommandLines.ToString();
       Logger.Instance.LogTraceMessage("Finished interpreting bootstrapper action command output.");
 
-      // False exactly when that last short error is non-empty.
+      // False exactly when an Error line was found.
       return (0 == shortError.Length);
     }
     

@@ -12,7 +12,6 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores {
     using System.Threading;
     using System.Timers;
     using System.Windows.Forms;
-    using torneTec.MasterSetup.Core;
     using torneTec.SetupGen.Bootstrapper.Datastores;
     using torneTec.SetupGen.Bootstrapper.DataStores.Exceptions;
     using torneTec.SetupGen.Bootstrapper.DataStores.Interfaces;
@@ -25,8 +24,6 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores {
     using torneTec.SetupGen.Helpers.MsInstallerInterface;
     using torneTec.SetupGen.Helpers.Parser;
     using torneTec.SetupGen.Helpers.Progress;
-    using torneTec.SetupGen.PropertyStore;
-    using torneTec.SetupGen.PropertyStore.Exceptions;
     using Tornetec.SetupGen.Logging;
     using WindowsInstaller;
 
@@ -197,36 +194,36 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores {
                                             null, rowRecord => {
                                                 var newAction = new Action();
 
-                                                newAction.Name = rowRecord.StringData[BSActionsCustomTableFormat["Name"].columnIndex];
-                                                newAction.QueryValue = rowRecord.StringData[BSActionsCustomTableFormat["Condition"].columnIndex];
+                                                newAction.Name = rowRecord[BSActionsCustomTableFormat["Name"].columnIndex];
+                                                newAction.QueryValue = rowRecord[BSActionsCustomTableFormat["Condition"].columnIndex];
                                                 // Any non-zero value counts as true here. This
                                                 // differs from PostMsi and IsInternal, which require
                                                 // exactly 1.
-                                                newAction.IsUI = rowRecord.IntegerData[BSActionsCustomTableFormat["UI"].columnIndex] != 0;
-                                                newAction.Executable = rowRecord.StringData[BSActionsCustomTableFormat["Executable"].columnIndex];
-                                                newAction.TrueActionArguments = rowRecord.StringData[BSActionsCustomTableFormat["TrueActionArguments"].columnIndex];
-                                                newAction.FalseActionArguments = rowRecord.StringData[BSActionsCustomTableFormat["FalseActionArguments"].columnIndex];
-                                                newAction.UiErrorMessage = rowRecord.StringData[BSActionsCustomTableFormat["UIErrorMessage"].columnIndex];
-                                                newAction.IsVital = rowRecord.IntegerData[BSActionsCustomTableFormat["IsVital"].columnIndex] != 0;
+                                                newAction.IsUI = rowRecord.get_IntegerData(BSActionsCustomTableFormat["UI"].columnIndex) != 0;
+                                                newAction.Executable = rowRecord[BSActionsCustomTableFormat["Executable"].columnIndex];
+                                                newAction.TrueActionArguments = rowRecord[BSActionsCustomTableFormat["TrueActionArguments"].columnIndex];
+                                                newAction.FalseActionArguments = rowRecord[BSActionsCustomTableFormat["FalseActionArguments"].columnIndex];
+                                                newAction.UiErrorMessage = rowRecord[BSActionsCustomTableFormat["UIErrorMessage"].columnIndex];
+                                                newAction.IsVital = rowRecord.get_IntegerData(BSActionsCustomTableFormat["IsVital"].columnIndex) != 0;
                                                 // Only the value 1 marks a post-MSI action. Any
                                                 // other value, including 2, leaves the action in the
                                                 // pre-MSI list.
-                                                newAction.ExecutePostMsiInstall = rowRecord.IntegerData[BSActionsCustomTableFormat["PostMsi"].columnIndex] == 1;
-                                                int sequenceNumber = rowRecord.IntegerData[BSActionsCustomTableFormat["SequenceNumber"].columnIndex];
+                                                newAction.ExecutePostMsiInstall = rowRecord.get_IntegerData(BSActionsCustomTableFormat["PostMsi"].columnIndex) == 1;
+                                                int sequenceNumber = rowRecord.get_IntegerData(BSActionsCustomTableFormat["SequenceNumber"].columnIndex);
                                                 // The value is checked before the cast to uint,
                                                 // because a negative int would wrap to a very large
                                                 // sequence number.
                                                 if (sequenceNumber < 0) {
                                                     ErrorState.PreMsiErrorLevel_3 = -200;
                                                     Logger.Instance.LogErrorMessage( "Custom table \"CT_BS_Action\" in MSI file \"" + cnMsiDB.MsiFileInfo.FullName + "\": " +
-                                                                                   "negative sequence number  \"" + rowRecord.IntegerData[BSActionsCustomTableFormat["SequenceNumber"].columnIndex] + "\"." );
+                                                                                   "negative sequence number  \"" + rowRecord.get_IntegerData(BSActionsCustomTableFormat["SequenceNumber"].columnIndex) + "\"." );
                                                     throw new MsiAccessException( "Custom table \"CT_BS_Action\" in MSI file \"" + cnMsiDB.MsiFileInfo.FullName + "\": "
-                                                                                  + "negative sequence number  \"" + rowRecord.IntegerData[BSActionsCustomTableFormat["SequenceNumber"].columnIndex] + "\"." );
+                                                                                  + "negative sequence number  \"" + rowRecord.get_IntegerData(BSActionsCustomTableFormat["SequenceNumber"].columnIndex) + "\"." );
                                                 }
                                                 newAction.SequenceNumber = (uint)sequenceNumber;
                                                 // As with PostMsi, only the value 1 marks an
                                                 // internal action.
-                                                newAction.IsInternal = rowRecord.IntegerData[BSActionsCustomTableFormat["IsInternal"].columnIndex] == 1;
+                                                newAction.IsInternal = rowRecord.get_IntegerData(BSActionsCustomTableFormat["IsInternal"].columnIndex) == 1;
 
                                                 if (!newAction.ExecutePostMsiInstall) {
                                                     // Pre- and post-MSI lists are keyed separately, so
@@ -403,7 +400,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores {
                         actionResult = this.ExecuteUIAction( actionToExecute, out actionResultString );
                     } catch (Exception e) {
                         success = false;
-                        ErrorState.GuiMsiErrorLevel_6 = 100000;
+                        ErrorState.GuiMsiErrorLevel_6 = -100000;
                         Logger.Instance.LogErrorMessage( "Got exception while executing UI action \"" + actionToExecute.Name + "\", exception: \"" + e.Message + "\"." );
 
                         Logger.Instance.LogErrorMessage( "Stack trace: " + Logger.Instance.GetFullStackTrace( e ) );

@@ -11,9 +11,10 @@ namespace torneTec.SetupGen.Bootstrapper.Datastores {
   using System.Collections.Generic;
   using DataStores;
   using CommandLineOptions;
+  using torneTec.SetupGen.MasterSetup.Core.Entities;
   using torneTec.SetupGen.MasterSetup.Core.Interfaces;
+  using torneTec.SetupGen.MasterSetup.Core.Serialization;
   using torneTec.SetupGen.Helpers.Progress;
-  using torneTec.SetupGen.SetupGenDB.Utilities;
   using torneTec.SetupGen.Helpers;
 
   public static class BsUnattededData {
@@ -23,7 +24,21 @@ namespace torneTec.SetupGen.Bootstrapper.Datastores {
     public static IDsBootStrapperInput BsInput { get; set; }
 
     internal static bool IsInitialized { set; get; } = false;
-    
+
+    /// <summary>
+    /// READ the unattended file (--load), as written by the Master Setup.
+    /// </summary>
+    public static bool DeserializeBsInput(string configFile) {
+      try {
+        BsInput = DsEntitySerialization.DeSerializeEntity<DsBootStrapperInput>(configFile);
+        IsInitialized = true;
+      } catch (Exception ex) {
+        Logger.Instance.LogErrorMessage("Could not read unattended data from <{0}>. Reason: {1}", configFile, ex.Message);
+        return false;
+      }
+      return true;
+    }
+
 
     /// <summary>
     /// VALIDATE user input from unattended file.

@@ -8,7 +8,6 @@ using torneTec.SetupGen.Helpers.MsInstallerInterface;
 using Tornetec.SetupGen.Logging;
 using WindowsInstaller;
 using torneTec.SetupGen.Bootstrapper.ErrorStates;
-using torneTec.SetupGen.MasterSetup.Package;
 using torneTec.SetupGen.Helpers.MsiFileAccess;
 using torneTec.SetupGen.Helpers;
 using torneTec.SetupGen.Helpers.Parser;

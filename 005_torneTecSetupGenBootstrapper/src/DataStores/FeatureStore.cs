@@ -106,7 +106,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             if (packageTree == null)
             {
                 Logger.Instance.LogErrorMessage("PackageTree must not be empty.");
-                ErrorState.PreMsiErrorLevel_3 = 100;
+                ErrorState.PreMsiErrorLevel_3 = -100;
                 throw new System.ArgumentNullException("packageTree", "PackageTree must not be empty.");
             }
 
@@ -130,7 +130,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                         if (!MsiFeatureSizes.ContainsKey(p.GUID))
                         {
                             Logger.Instance.LogErrorMessage("The package \"" + p.Name + "\" has no corresponding msi feature.");
-                            ErrorState.PreMsiErrorLevel_3 = 100;
+                            ErrorState.PreMsiErrorLevel_3 = -100;
                             throw new FeatureStoreInitializationException("The package \"" + p.Name + "\" has no corresponding msi feature.");
                         }
 

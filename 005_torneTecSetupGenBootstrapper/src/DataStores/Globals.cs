@@ -599,7 +599,6 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 				if (ok && properties != null)
                 {
 					Properties.AddProperties(properties);
-                    Properties.AddProperties(properties);
                 }
 
                 if (ok)
@@ -1114,7 +1113,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 
 					ErrorState.PreMsiErrorLevel_3 = Errors.SystemFailure;
 
-					throw new Exceptions.BootstrapperException(errorMessage);
+					throw new BootstrapperException(errorMessage);
                 }
 
                 XmlDocument doc = new XmlDocument();
@@ -1132,7 +1131,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 catch (XmlException xe)
                 {
 					ErrorState.PreMsiErrorLevel_3 = Errors.SystemFailure;
-                    throw new Exceptions.BootstrapperException("Error loading SetupInfo.xml - xml is not valid: " + xe.Message);
+                    throw new BootstrapperException("Error loading SetupInfo.xml - xml is not valid: " + xe.Message);
                 }
 
                 XmlElement docRoot = doc.DocumentElement;
@@ -1140,13 +1139,13 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 if (docRoot == null)
                 {
 					ErrorState.PreMsiErrorLevel_3 = Errors.SystemFailure;
-                    throw new Exceptions.BootstrapperException("Error loading SetupInfo.xml - root element is null!");
+                    throw new BootstrapperException("Error loading SetupInfo.xml - root element is null!");
                 }
 
                 if (docRoot.Attributes == null)
                 {
 					ErrorState.PreMsiErrorLevel_3 = Errors.SystemFailure;
-                    throw new Exceptions.BootstrapperException("Error loading SetupInfo.xml - Attributes are null!");
+                    throw new BootstrapperException("Error loading SetupInfo.xml - Attributes are null!");
                 }
 
                 XmlAttribute defaultTargetBaseDirNode = docRoot.Attributes["DefaultTargetBaseDir"];
@@ -1154,7 +1153,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 if (defaultTargetBaseDirNode == null)
                 {
 					ErrorState.PreMsiErrorLevel_3 = Errors.SystemFailure;
-                    throw new Exceptions.BootstrapperException("Error loading SetupInfo.xml - DefaultTargetBaseDir is null!");
+                    throw new BootstrapperException("Error loading SetupInfo.xml - DefaultTargetBaseDir is null!");
                 }
 
                 XmlAttribute defaultTargetDirNode = docRoot.Attributes["DefaultTargetDir"];
@@ -1162,13 +1161,13 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 if (defaultTargetDirNode == null)
                 {
 					ErrorState.PreMsiErrorLevel_3 = Errors.SystemFailure;
-                    throw new Exceptions.BootstrapperException("Error loading SetupInfo.xml - DefaultTargetDir is null!");
+                    throw new BootstrapperException("Error loading SetupInfo.xml - DefaultTargetDir is null!");
                 }
 
                 if (String.IsNullOrEmpty(defaultTargetDirNode.InnerText))
                 {
 					ErrorState.PreMsiErrorLevel_3 = Errors.SystemFailure;
-                    throw new Exceptions.BootstrapperException("Error loading SetupInfo.xml - DefaultTargetDir is empty!");
+                    throw new BootstrapperException("Error loading SetupInfo.xml - DefaultTargetDir is empty!");
                 }
 
                 // A leading backslash would make Path.Combine ignore the base dir, so such values
@@ -1176,7 +1175,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 if (defaultTargetDirNode.InnerText.StartsWith("\\"))
                 {
 					ErrorState.PreMsiErrorLevel_3 = Errors.SystemFailure;
-                    throw new Exceptions.BootstrapperException("Error loading SetupInfo.xml - DefaultTargetDir must not start with backslash!");
+                    throw new BootstrapperException("Error loading SetupInfo.xml - DefaultTargetDir must not start with backslash!");
                 }
 
                 // DefaultTargetDir was already checked to be non-empty, so only an empty base dir
@@ -1212,7 +1211,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             {
                 string errorMessage = "File " + searchPath + " does not exist.";
                 ErrorState.PreMsiErrorLevel_3 = Errors.SystemFailure;
-                throw new Exceptions.BootstrapperException(errorMessage);
+                throw new BootstrapperException(errorMessage);
             }
 
             XmlDocument doc = new XmlDocument();
@@ -1230,7 +1229,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             catch (XmlException xe)
             {
                 ErrorState.PreMsiErrorLevel_3 = Errors.SystemFailure;
-                throw new Exceptions.BootstrapperException("Error loading SetupInfo.xml - xml is not valid: " + xe.Message);
+                throw new BootstrapperException("Error loading SetupInfo.xml - xml is not valid: " + xe.Message);
             }
             XmlAttribute releaseVersionNode = doc.DocumentElement.Attributes["ReleaseVersion"];
             if (releaseVersionNode != null)
@@ -1261,7 +1260,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 		/// </summary>
 		private static void AddDefaultProperties()
         {
-            // Add Operating System related properties. Add as default property, i.e. if it's already existent then don't overwrite.
+            // Add Operating System related properties as default properties.
             string msiInstallLanguageId = "00";
             try
             {
@@ -1279,7 +1278,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             {
                 msiInstallLanguageId = "00";
             }
-            // Default properties do not overwrite values that already exist.
+            // The store is new here (ClearGlobals), so the defaults are its first values.
             Properties.AddDefaultProperty("OSInstallLanguageId", msiInstallLanguageId);
 
 

@@ -21,6 +21,7 @@ using torneTec.SetupGen.Helpers.Parser;
 using torneTec.SetupGen.Helpers.SystemInfo;
 using Tornetec.SetupGen.Logging;
 using torneTec.SetupGen.Helpers;
+using Console = System.Console;
 using torneTec.SetupGen.Bootstrapper.InternalBSFunctions;
 using torneTec.SetupGen.Bootstrapper.UserInterface.Forms.Resources;
 using System.Globalization;
@@ -1758,7 +1759,8 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             if (!string.IsNullOrEmpty(instGuid))
             {
                 char actualGuid = InstanceGuids.GetLastDigit(instGuid);
-                if (Globals.InfoStore.Info.TryGetValue("TransformationsNamePrefix", out instanceName))
+                instanceName = Globals.Properties.GetProperty("TransformationsNamePrefix");
+                if (instanceName != null)
                 {
                     // %TransformationsNamePrefix%_Set 0
                     instanceName += actualGuid.ToString();
@@ -1784,10 +1786,11 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 					// The last digit is read as hex, so it must be 0-9 or A-F, otherwise Parse
 					// throws.
 					int actualGuidVal = Int32.Parse(actualGuid.ToString(), NumberStyles.HexNumber);
-                if (Globals.InfoStore.Info.TryGetValue("TransformationsNamePrefix", out defaultNamePrefix))
+                defaultNamePrefix = Globals.Properties.GetProperty("TransformationsNamePrefix");
+                if (defaultNamePrefix != null)
                 {
                     // %TransformationsNamePrefix%_Set 0
-                    instanceName += defaultNamePrefix;
+                    instanceName += defaultNamePrefix + actualGuidVal.ToString();
                 }
                 else
                 {
@@ -1866,9 +1869,11 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
         {
             // Only if bootstrapper Installtion!!! Choosed in the MaidUI ...
             string fileName = new FileInfo(pathName).Name;
-            string patchedPath =
-                Filesystem.EndWithPathSeperator(Globals.Properties.GetProperty("MsiSearchPath"))
-                + fileName;
+            string msiSearchPath = Filesystem.EndWithPathSeperator(Globals.Properties.GetProperty("MsiSearchPath"));
+            // The packages are collected from MsiSearchPath and its sub-folders, so the file is
+            // looked up there the same way.
+            string[] found = Directory.Exists(msiSearchPath) ? Directory.GetFiles(msiSearchPath, fileName, SearchOption.AllDirectories) : new string[0];
+            string patchedPath = found.Length > 0 ? found[0] : msiSearchPath + fileName;
             Logger.Instance.LogTraceMessage("Old File Path name is: \"{0}\"", pathName);
             Logger.Instance.LogTraceMessage("New File Path name is: \"{0}\"", patchedPath);
             return patchedPath;
@@ -2375,7 +2380,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
         /// </returns>
         /// <see>http://msdn.microsoft.com/en-us/library/aa385473(VS.85).aspx</see>
         [DllImport("mpr.dll", CharSet = CharSet.Unicode)]
-        private static extern Int32 WNetRestoreSingleConnectionW(IntPtr phWnd, string psLocalDrive);
+        private static extern Int32 WNetRestoreSingleConnectionW(IntPtr phWnd, string psLocalDrive, bool fUseUI);
         [DllImport("mpr.dll", CharSet = CharSet.Unicode)]
         private static extern Int32 WNetRestoreConnectionW(IntPtr phWnd, string psLocalDrive);
  
@@ -2393,7 +2398,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             }
             else
             {
-                error = WNetRestoreSingleConnectionW(IntPtr.Zero, drive);
+                error = WNetRestoreSingleConnectionW(IntPtr.Zero, drive, false);
             }
         	if(error > 0)
         		throw new Win32Exception(error);
@@ -3038,9 +3043,9 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             string logFile = Path.Combine(Helpers.LoggingDirFullName, @"torneTecInstaller.log");
             string txtLayout = "${counter:sequence=LogToFile:padding=5:fixedLength=true} ${longdate} ${level:uppercase=true:padding=-5:fixedLength=true} ${callsite:className=true:fileName=false:includeSourcePath=false:methodName=true:cleanNamesOfAnonymousDelegates=false}:${literal:text=\t} ${message}";
             string gui_txtLayout = "${date:format=HH\\:mm\\:ss} ${level:uppercase=true:padding=-5:fixedLength=true} : ${message}";
-            Logger.Instance.Init(Modes.CONSOLE | Modes.FILE, logFile, "torneTec_Setup", null,Encoding.UTF8, txtLayout, gui_txtLayout);
-            Logger.Instance.SetLoglevel(Modes.CONSOLE, NLog.LogLevel.Warn);
-            Logger.Instance.SetLoglevel(Modes.FILE, NLog.LogLevel.Trace);
+            Logger.Instance.Init(Modes.Console | Modes.File, logFile, "torneTec_Setup", null,Encoding.UTF8, txtLayout, gui_txtLayout);
+            Logger.Instance.SetLoglevel(Modes.Console, NLog.LogLevel.Warn);
+            Logger.Instance.SetLoglevel(Modes.File, NLog.LogLevel.Trace);
             Logger.Instance.LogTraceMessage("Logger initialized.");
 
             // Generate meaningful logfile headers

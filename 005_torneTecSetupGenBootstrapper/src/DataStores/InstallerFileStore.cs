@@ -594,7 +594,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
 
                 // The transaction is committed only when every package succeeded, and otherwise it
                 // is rolled back. Its result decides msiTransactionSuccess in the finally block.
-                MsiEndTransaction(msiInstallSucceeded);
+                msiResult = MsiEndTransaction(msiInstallSucceeded);
             }
             catch (Exception ex)
             {

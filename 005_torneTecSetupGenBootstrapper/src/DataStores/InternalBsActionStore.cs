@@ -6,7 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 
-using PropertyStore;
+using static torneTec.SetupGen.Bootstrapper.DataStores.PropertyStore;
 
 using Tornetec.SetupGen.Logging;
 using torneTec.SetupGen.Bootstrapper.ErrorStates;
@@ -1204,10 +1204,10 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 string commandLine = string.Empty;
                 if ((null != argParser["bscmd"]) && (null != argParser["bscmd"][0]))
                 {
-                    targetdir = argParser["bscmd"][0].ToString();
+                    commandLine = argParser["bscmd"][0].ToString();
                 }
                 InternalMSIHelper msiHelper = new InternalMSIHelper();
-                msiHelper.InstallSingleMSIFile(singleMsi, additionalFiles, targetdir, forceRepairAfterUpdate, false, null);
+                msiHelper.InstallSingleMSIFile(singleMsi, additionalFiles, targetdir, forceRepairAfterUpdate, false, commandLine);
             }
             catch (InternalMSIHelperException ex)
             {
@@ -2008,8 +2008,6 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                     result = ex.Message;
                     bRet = false;
                 }
-
-                bRet = true;
             }
             else
             {

@@ -50,7 +50,7 @@ namespace torneTec.SetupGen.Bootstrapper.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Information file (&lt;{0}&gt;) found but will be ignored (remove command)!.
+        ///   Looks up a localized string similar to Information file &lt;{0}&gt;
         /// </summary>
         internal static string Bootstrapper_DoModifyRepairOrUninstall_Information_file____0__ {
             get {
@@ -59,7 +59,7 @@ namespace torneTec.SetupGen.Bootstrapper.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Information: File removal skipped (-Remove not given)!.
+        ///   Looks up a localized string similar to The installation folder was empty and has been removed.
         /// </summary>
         internal static string Bootstrapper_DoModifyRepairOrUninstall_Information_file____1 {
             get {
@@ -68,7 +68,7 @@ namespace torneTec.SetupGen.Bootstrapper.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Information: File registration/unregistration skipped (-Register not given)!.
+        ///   Looks up a localized string similar to After the product was uninstalled, its installation folder still held files.
         /// </summary>
         internal static string Bootstrapper_DoModifyRepairOrUninstall_Information_file____2 {
             get {
@@ -77,7 +77,7 @@ namespace torneTec.SetupGen.Bootstrapper.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Information: File unregistration is buggy and won&apos;t be done.
+        ///   Looks up a localized string similar to These files have been saved as a zip archive in &lt;{0}&gt;.
         /// </summary>
         internal static string Bootstrapper_DoModifyRepairOrUninstall_Information_file____3 {
             get {
@@ -86,7 +86,7 @@ namespace torneTec.SetupGen.Bootstrapper.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Information: File becomes overwritten (overwrite requested in Bootstrapper xml-file)!.
+        ///   Looks up a localized string similar to The installation folder itself has been removed.
         /// </summary>
         internal static string Bootstrapper_DoModifyRepairOrUninstall_Information_file____4 {
             get {
@@ -95,7 +95,7 @@ namespace torneTec.SetupGen.Bootstrapper.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Information: File is in use and becomes deleted on next reboot.
+        ///   Looks up a localized string similar to Delete the archive when you no longer need the files.
         /// </summary>
         internal static string Bootstrapper_DoModifyRepairOrUninstall_Information_file____5 {
             get {

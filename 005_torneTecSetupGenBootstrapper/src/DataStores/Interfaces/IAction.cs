@@ -1,6 +1,5 @@
 using System;
 
-using torneTec.SetupGen.MasterSetup.Core.Runtime;
 using torneTec.SetupGen.SetupGenDB.Interfaces;
 using torneTec.SetupGen.MasterSetup.Core;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using torneTec.SetupGen.MasterSetup.Core;
-using torneTec.SetupGen.MasterSetup.Core.Runtime;
 
 
 namespace torneTec.SetupGen.Bootstrapper.DataStores.Interfaces

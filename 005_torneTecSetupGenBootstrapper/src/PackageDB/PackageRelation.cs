@@ -1,0 +1,34 @@
+/*
+ * A parent-to-child link between two packages: the child is required (installed with its parent)
+ * or optional (selectable below it).
+ */
+using System;
+using System.Runtime.Serialization;
+using System.Xml.Serialization;
+
+namespace torneTec.SetupGen.PackageDB
+{
+    [DataContract(Namespace = PackageTree.XmlNamespace)]
+    public class PackageRelation
+    {
+        [DataMember(Order = 0)]
+        [XmlIgnore]
+        public Package DestinationPackage { get; set; }
+
+        [DataMember(Order = 1)]
+        public bool IsRequired { get; set; }
+
+        [DataMember(Order = 2)]
+        public bool IsOptional { get; set; }
+
+        /// <summary>
+        /// The child's GUID, for the XML form of the tree (which holds no object references).
+        /// </summary>
+        [XmlAttribute("Destination")]
+        public Guid DestinationGuid
+        {
+            get { return DestinationPackage != null ? DestinationPackage.GUID : Guid.Empty; }
+            set { }
+        }
+    }
+}
