@@ -77,14 +77,15 @@ namespace torneTec.SetupGen.Helpers.IniFile
         }
 
         /// <summary>
-        /// Reads an ini file. The encoding is taken from the byte-order mark, UTF-8 without one.
+        /// Reads an ini file. The encoding is taken from the byte-order mark; without one the file is
+        /// read in the system's ANSI code page, as the Windows ini functions write it.
         /// </summary>
         /// <param name="fileName">The file.</param>
         /// <exception cref="IOException">The file can't be read.</exception>
         /// <exception cref="InvalidDataException">The file holds a line that is no ini line.</exception>
         public void ReadFile(string fileName)
         {
-            if (!this.FromString(File.ReadAllText(fileName)))
+            if (!this.FromString(File.ReadAllText(fileName, Encoding.Default)))
             {
                 throw new InvalidDataException("The file \"" + fileName + "\" is not a valid ini file.");
             }
