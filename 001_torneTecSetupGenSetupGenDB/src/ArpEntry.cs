@@ -405,6 +405,8 @@ namespace torneTec.SetupGen.SetupGenDB
             // The text is parsed as an Int32 and then widened into the long property. For example,
             // "2048" becomes 2048 KB.
             this.EstimatedSize = Convert.ToInt32(reader.ReadElementString("EstimatedSize"));
+            this.HelpLink = (string)reader.ReadElementString("HelpLink");
+            this.HelpTelephone = (string)reader.ReadElementString("HelpTelephone");
             this.IconFileComponent = (string)reader.ReadElementString("IconFileComponent");
             this.IconFileName = (string)reader.ReadElementString("IconFileName");
             // Only the exact text of bool.TrueString, which is "True" as written by bool.ToString
@@ -434,6 +436,8 @@ namespace torneTec.SetupGen.SetupGenDB
             writer.WriteElementString("Contact", Contact);
             writer.WriteElementString("DisplayName", DisplayName);
             writer.WriteElementString("EstimatedSize", this.EstimatedSize.ToString());
+            writer.WriteElementString("HelpLink", HelpLink);
+            writer.WriteElementString("HelpTelephone", HelpTelephone);
             writer.WriteElementString("IconFileComponent", IconFileComponent);
             writer.WriteElementString("IconFileName", IconFileName);
             // bool.ToString writes "True" or "False", which are the forms ReadXml compares

@@ -269,9 +269,10 @@ namespace torneTec.SetupGen.SetupGenDB
       this.Version = reader.ReadElementString("Version");
       this.RootPath = reader.ReadElementString("RootPath");
       this.EmbedCab = reader.ReadElementString("EmbedCab").Equals(bool.TrueString);
-      // No ReadEndElement follows, so the reader stays on this record's end tag rather than after
-      // it as in the other records.
       this.Is64Bit = reader.ReadElementString("Is64Bit").Equals(bool.TrueString);
+
+      // Consumes the record's end tag for the caller.
+      reader.ReadEndElement();
     }
 
     /// <summary>

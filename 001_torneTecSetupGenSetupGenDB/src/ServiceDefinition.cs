@@ -9,7 +9,7 @@ using torneTec.SetupGen.SetupGenDB.Interfaces;
 
 namespace torneTec.SetupGen.SetupGenDB
 {
-  public class ServiceDefinition : IServiceDefinition
+  public class ServiceDefinition : IServiceDefinition, IXmlSerializable
   {
     /// <summary>
     /// Every string starts as "" rather than null, so ToString, Equals and WriteXml work on a fresh
@@ -769,23 +769,7 @@ namespace torneTec.SetupGen.SetupGenDB
       writer.WriteElementString("ResetPeriodInDays", this.ResetPeriodInDays);
       writer.WriteElementString("RestartServiceDelayInSeconds", this.RestartServiceDelayInSeconds);
       writer.WriteElementString("SecondFailureActionType", this.SecondFailureActionType);
-      // Each list becomes a wrapper element with one Service child per item. An empty list writes
-      // an empty wrapper.
-      writer.WriteStartElement("ServiceDependencies");
-      foreach (string item in this.ServiceDependencies)
-      {
-        writer.WriteElementString("Service", item);
-      }
-
-      writer.WriteEndElement();
       writer.WriteElementString("ServiceExecutable", this.ServiceExecutable);
-      writer.WriteStartElement("ServiceGroupDependencies");
-      foreach (string item in this.ServiceGroupDependencies)
-      {
-        writer.WriteElementString("Service", item);
-      }
-
-      writer.WriteEndElement();
       writer.WriteElementString("ServiceInstallStart", this.ServiceInstallStart);
       writer.WriteElementString("ServiceName", this.ServiceName);
       writer.WriteElementString("Start", this.Start);
@@ -793,6 +777,22 @@ namespace torneTec.SetupGen.SetupGenDB
       writer.WriteElementString("ThirdFailureActionType", this.ThirdFailureActionType);
       writer.WriteElementString("Type", this.Type);
       writer.WriteElementString("WaitForCompletion", this.WaitForCompletion.ToString());
+      // Each list becomes a wrapper element with one Service child per item. An empty list writes
+      // an empty wrapper with its end tag, which ReadXml reads.
+      writer.WriteStartElement("ServiceDependencies");
+      foreach (string item in this.ServiceDependencies)
+      {
+        writer.WriteElementString("Service", item);
+      }
+
+      writer.WriteFullEndElement();
+      writer.WriteStartElement("ServiceGroupDependencies");
+      foreach (string item in this.ServiceGroupDependencies)
+      {
+        writer.WriteElementString("Service", item);
+      }
+
+      writer.WriteFullEndElement();
     }
     #endregion Implementation of IXmlSerializable
   }

@@ -1126,7 +1126,10 @@ namespace torneTec.SetupGen.SetupGenDB
                 this.Version = (string)CheckIfDatabaseObjectIsNull(myReader["Version"]);
 
                 // since this is a new property and already equals NULL, you need to check the whole contents first!
-                this.HasTransformations = (bool)CheckIfDatabaseObjectIsNull(myReader["HasTransformations"]);
+                if (CheckIfDatabaseObjectIsNull(myReader["HasTransformations"]).ToString() != string.Empty)
+                {
+                    this.HasTransformations = (bool)myReader["HasTransformations"];
+                }
             }
 
             myReader.Close();
@@ -1762,8 +1765,7 @@ namespace torneTec.SetupGen.SetupGenDB
                 FileInfo fileInfo = new FileInfo();
 
                 fileInfo.BrFileInfoName = (string)CheckIfDatabaseObjectIsNull(myReader["BrFileActionName"]);
-                // BrSequencePhase is filled from the same BrFileActionName column as the name.
-                fileInfo.BrSequencePhase = (string)CheckIfDatabaseObjectIsNull(myReader["BrFileActionName"]);
+                fileInfo.BrSequencePhase = (string)CheckIfDatabaseObjectIsNull(myReader["BrSequencePhase"]);
                 fileInfo.Description = (string)CheckIfDatabaseObjectIsNull(myReader["Description"]);
                 fileInfo.InstallExecutableProperty = (string)CheckIfDatabaseObjectIsNull(myReader["InstallExecutableProperty"]);
                 fileInfo.UninstallExecutableProperty = (string)CheckIfDatabaseObjectIsNull(myReader["UninstallExecutableProperty"]);
@@ -2396,11 +2398,9 @@ namespace torneTec.SetupGen.SetupGenDB
             buffer.AppendLine("MsiFileInfos:"); 
             foreach (IMsiFileInfo msifileInfo in MsiFileInfos)
             {
-                // MsiFileInfo entries are printed with the same "FileInfo:" markers as the
-                // FileInfoDefinitions above.
-                buffer.AppendLine("FileInfo:+++");
+                buffer.AppendLine("MsiFileInfo:+++");
                 buffer.AppendLine(msifileInfo.ToString());
-                buffer.AppendLine("FileInfo:---");
+                buffer.AppendLine("MsiFileInfo:---");
             }
 
             buffer.AppendLine("MsiInstallerVersion: " + MsiInstallerVersion.ToString());

@@ -403,6 +403,9 @@ namespace torneTec.SetupGen.SetupGenDB
             ShowMinimized = reader.ReadElementString("ShowMinimized").Equals(bool.TrueString);
             Target = reader.ReadElementString("Target");
             WorkDir = reader.ReadElementString("WorkDir");
+
+            // Consumes the record's end tag, so the caller's reader continues after this element.
+            reader.ReadEndElement();
         }
 
         /// <summary>
