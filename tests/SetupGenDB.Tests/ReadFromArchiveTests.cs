@@ -132,16 +132,21 @@ namespace torneTec.SetupGen.SetupGenDB.Tests
         }
 
         [Fact]
-        public void ReadsTransformationsOnlyWhereTheColumnIsSet()
+        public void ReadsADatabaseOfVersionOneZero()
         {
             string path = MakeDatabase(c =>
-                Insert(c, "Setup", "SetupId", 1, "Name", "Transformed", "HasTransformations", true));
+            {
+                Insert(c, "Setup", "SetupId", 1, "Name", "Old", "HasTransformations", true);
+                Insert(c, "MsiFileInfo", "MSIFileInfoID", 1, "SetupId", 1, "Name", "a.msi", "EmbedCab", false);
+                Insert(c, "Setup_has_Property", "SetupId", 1, "PropertyName", "P", "PropertyValue", "1");
+            });
 
             var db = new SetupGenDB();
             db.ReadFromArchive(path);
 
             Assert.True(db.HasTransformations);
-            Assert.Empty(db.MsiFileInfos);
+            Assert.True(db.MsiFileInfos.Single().EmbedCab);
+            Assert.Empty(db.CustomProperties);
         }
 
         [Fact]

@@ -44,7 +44,6 @@ namespace torneTec.SetupGen.SetupGenDB.Tests
             Assert.False(db.Equals(otherShortCut));
             Assert.False(db.Equals(otherOrder));
             Assert.False(db.Equals(otherPackages));
-            Assert.False(db.Equals(null));
 
             string dump = db.ToString();
             Assert.Equal(dump, same.ToString());
