@@ -227,7 +227,7 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
                 {
                     if (subKey == null || subKey.SubKeyCount > 0)
                     {
-                        Logger.Instance.LogInfoMessage("Registry key <{0}\{1}> not deleted (missing or has sub keys).", baseKey, key);
+                        Logger.Instance.LogInfoMessage("Registry key <{0}\\{1}> not deleted (missing or has sub keys).", baseKey, key);
                         return;
                     }
                 }

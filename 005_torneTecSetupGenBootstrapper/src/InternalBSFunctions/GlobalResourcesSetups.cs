@@ -93,7 +93,7 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
                 var input = new DsBootStrapperInput { MainProductCode = new Guid(guid) };
                 input.DsUserInputProduct = new DsUserInputProduct { MainProductCode = input.MainProductCode };
                 input.DsUserInputProduct.DsBootStrapperProperties["_BS_INSTANCE_ID"] = guid.Trim('{', '}').Substring(35).ToUpper();
-                string configFile = Path.Combine(Helpers.LoggingDirFullName, packageName + "_config.xml");
+                string configFile = Path.Combine(DataStores.Helpers.LoggingDirFullName, packageName + "_config.xml");
                 if (!DsEntitySerialization.SerializeEntity<DsBootStrapperInput>(configFile, input))
                 {
                     throw new BootstrapperException("Could not write the configuration file <" + configFile + ">.");

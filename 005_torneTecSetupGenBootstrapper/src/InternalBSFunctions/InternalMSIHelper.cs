@@ -134,7 +134,7 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
         public int PrepareUpdateBsMsi(string bsMsiPath, string targetDir)
         {
             string packageProductCode = MSIHelper.GetMsiProductCodeProperty(bsMsiPath);
-            string productCode = Helpers.GetInstanceTransformedProductCode(packageProductCode);
+            string productCode = DataStores.Helpers.GetInstanceTransformedProductCode(packageProductCode);
             string installedVersion = GetInstalledProductVersion(productCode);
             string mediaVersion = GetMsiProductVersionProperty(bsMsiPath);
             Logger.Instance.LogInfoMessage("Bootstrapper MSI <{0}>: product {1}, version {2}, installed version {3}.", bsMsiPath, productCode, mediaVersion, installedVersion ?? "none");
