@@ -1245,10 +1245,10 @@ internal class Bootstrapper
 
     // Administrator check
     WindowsPrincipal principal = new WindowsPrincipal(WindowsIdentity.GetCurrent());
-    // Members of either Administrators or System Operators pass.
-    SecurityIdentifier builtinAdminSId = new SecurityIdentifier(WellKnownSidType.BuiltinAdministratorsSid, null);
-    SecurityIdentifier builtinSytemOperators = new SecurityIdentifier(WellKnownSidType.BuiltinSystemOperatorsSid, null);
-    if (!principal.IsInRole(builtinAdminSId) && !principal.IsInRole(builtinSytemOperators))
+    // Members of either Administrators or System Operators pass. The built-in roles name the same
+    // groups as their SIDs (BUILTIN\Administrators, BUILTIN\System Operators); Mono implements
+    // only this form of IsInRole.
+    if (!principal.IsInRole(WindowsBuiltInRole.Administrator) && !principal.IsInRole(WindowsBuiltInRole.SystemOperator))
     {
       Logger.Instance.LogErrorMessage("Missing administrator privileges!");
       return false;
