@@ -6,7 +6,8 @@
 # the package's own files would create.
 # Usage: [CHILD_MEDIA=<child media dir>/] make-media.sh <dir> [instance digit 0-F] [product name]
 # With CHILD_MEDIA the package runs that setup as a cascaded child after its own install (with
-# --test: under Mono the parent process is named mono-sgen, not Bootstrapper).
+# --test: under Mono the parent process is named mono-sgen, not Bootstrapper). EXTRA_ACTIONS adds
+# CT_BS_Action rows (one a line, columns separated by '|'); TRANSFORMATIONS=0 disables instances.
 set -euo pipefail
 DIR=$(realpath -m "${1:?usage: make-media.sh <dir> [instance] [name]}"); ID=${2:-0}; NAME=${3:-Example}
 guid() { local h; h=$(printf '%s' "$1" | md5sum | tr a-f A-F); echo "{${h:0:8}-${h:8:4}-${h:12:4}-${h:16:4}-${h:20:11}$2}"; }
@@ -28,7 +29,7 @@ T=$'\t'
 idt Property "Property${T}Value" "s72${T}l0" "Property${T}Property" \
   "ProductCode${T}$(guid "$NAME product" 0)" "UpgradeCode${T}$(guid "$NAME upgrade" 0)" \
   "ProductName${T}torneTec $NAME" "ProductVersion${T}1.0.0" "Manufacturer${T}torneTec" "MAINPRODUCTCODE${T}$MPC" \
-  "CreationTimestamp${T}2024-01-31T13:05:07" "DSTARGETDIR${T}$DIR/target/$NAME" "ProductLanguage${T}1033" "Transformations${T}1" "TransformationsNamePrefix${T}_Set "
+  "CreationTimestamp${T}2024-01-31T13:05:07" "DSTARGETDIR${T}$DIR/target/$NAME" "ProductLanguage${T}1033" "Transformations${T}${TRANSFORMATIONS:-1}" "TransformationsNamePrefix${T}_Set "
 idt Feature "Feature${T}Feature_Parent${T}Title${T}Description${T}Display${T}Level${T}Directory_${T}Attributes" \
   "s38${T}S38${T}L64${T}L255${T}I2${T}i2${T}S72${T}i2" "Feature${T}Feature" \
   "Main_11111111_2222_3333_4444_555555555555${T}${T}Program${T}${T}1${T}1${T}${T}0" \
@@ -41,6 +42,7 @@ idt CT_BS_Action "Name${T}Condition${T}UI${T}Executable${T}TrueActionArguments${
   "CreateBootstrapperDir${T}_BsInstall${T}0${T}General${T}CreateFolder;-folder [InstalledBootstrapperPath]${T}${T}${T}1${T}0${T}5${T}1" \
   "CreateTargetDir${T}_BsInstall${T}0${T}General${T}CreateFolder;-folder [DSTARGETDIR]${T}${T}${T}1${T}0${T}10${T}1" \
   "ExtractDocs${T}_BsInstall${T}0${T}General${T}ExtractZipFile;-zipFile docs.zip;-target [DSTARGETDIR]${T}${T}${T}1${T}1${T}100${T}1" \
+  ${EXTRA_ACTIONS:+"${EXTRA_ACTIONS//|/$T}"} \
   ${CHILD_MEDIA:+"RunChildSetup${T}_BsInstall${T}0${T}RunBootstrapperSetup${T}--install --all --test --ignorependingreboot --msisearchpath=$CHILD_MEDIA${T}${T}${T}1${T}1${T}110${T}1"}
 idt CT_BS_Binaries "Name${T}Length${T}Value" "s72${T}i4${T}v0" "CT_BS_Binaries${T}Name" \
   "ReducedPackageDB${T}$(stat -c %s "$WORK/CT_BS_Binaries/ReducedPackageDB.bin")${T}ReducedPackageDB.bin"
