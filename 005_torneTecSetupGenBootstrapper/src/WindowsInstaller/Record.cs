@@ -13,7 +13,6 @@ namespace WindowsInstaller
     [ComImport]
     [Guid("000C1093-0000-0000-C000-000000000046")]
     [InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
-    [TypeIdentifier]
     public interface Record
     {
         [DispId(0)]
