@@ -73,6 +73,14 @@ namespace Helpers.Tests
         }
 
         [Fact]
+        public void MsiVersionComesFromMsiDll()
+        {
+            MsiVersion version = Msi.GetMsiVersion();
+
+            Assert.Equal("5.0.0.0", version.ToString());
+        }
+
+        [Fact]
         public void PollIsNoMsiInProgressIsTrueWhileAnMsiOperationRuns()
         {
             using (var taken = new ManualResetEventSlim())
