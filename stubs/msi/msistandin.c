@@ -18,6 +18,7 @@
  *   and puts it back on rollback. Embedded transforms (TRANSFORMS=":name", instances) cannot be
  *   applied by libmsi; such an install fails with 1624 (ERROR_INSTALL_TRANSFORM_FAILURE).
  *
+ * Paths given with Windows '\\' separators are opened with '/'.
  * libmsi's and GLib's few prototypes are declared here, so only the libraries are needed to build.
  */
 #define _GNU_SOURCE
@@ -55,6 +56,7 @@ int libmsi_record_set_string(LibmsiRecord *rec, unsigned field, const char *val)
 char *libmsi_record_get_string(const LibmsiRecord *rec, unsigned field);
 GInputStream *libmsi_record_get_stream(LibmsiRecord *rec, unsigned field);
 long g_input_stream_read(GInputStream *s, void *buf, unsigned long count, void *cancellable, GError **error);
+void *g_object_ref(void *obj);
 void g_object_unref(void *obj);
 void g_free(void *mem);
 void g_error_free(GError *error);
@@ -113,6 +115,14 @@ static char *u8(const WCHAR *w)
     return s;
 }
 
+/* A path as the Windows program gives it (UTF-16, '\\' separators) as a file name here. */
+static char *native_path(const WCHAR *w)
+{
+    char *p = u8(w), *c;
+    for (c = p; c && *c; c++) if (*c == '\\') *c = '/';
+    return p;
+}
+
 /* UTF-8 to UTF-16 (malloc'd, NUL-terminated); *len gets the length in WCHARs. */
 static WCHAR *u16(const char *s, size_t *len)
 {
@@ -165,42 +175,48 @@ __attribute__((constructor)) static void init(void)
 }
 
 /* ---- handles ---- */
-enum { H_FREE, H_DATABASE, H_VIEW, H_RECORD };
+enum { H_DATABASE = 1, H_VIEW, H_RECORD };
 typedef struct {
     int type;
     void *obj;                 /* LibmsiDatabase / LibmsiQuery / LibmsiRecord */
+    LibmsiRecord *types;       /* view, fetched record: the column types ("s72", "i2", "v0" ...) */
     int stream_field;          /* record: field whose stream is buffered below */
     unsigned char *stream;
     size_t stream_size, stream_pos;
 } Handle;
-static Handle *handles;
+static Handle **handles;
 static UINT handle_count;
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 
-static MSIHANDLE new_handle(int type, void *obj)
+static MSIHANDLE new_handle(int type, void *obj, LibmsiRecord *types)
 {
     UINT i;
+    Handle *h = calloc(1, sizeof(Handle));
+    h->type = type;
+    h->obj = obj;
+    h->types = types ? g_object_ref(types) : NULL;
+    h->stream_field = -1;
     pthread_mutex_lock(&lock);
-    for (i = 1; i < handle_count && handles[i].type != H_FREE; i++) ;
+    for (i = 1; i < handle_count && handles[i]; i++) ;
     if (i >= handle_count) {
         UINT n = handle_count ? handle_count * 2 : 64;
-        handles = realloc(handles, n * sizeof(Handle));
-        memset(handles + handle_count, 0, (n - handle_count) * sizeof(Handle));
+        handles = realloc(handles, n * sizeof(Handle *));
+        memset(handles + handle_count, 0, (n - handle_count) * sizeof(Handle *));
         if (i == 0) i = 1;
         handle_count = n;
     }
-    memset(&handles[i], 0, sizeof(Handle));
-    handles[i].type = type;
-    handles[i].obj = obj;
-    handles[i].stream_field = -1;
+    handles[i] = h;
     pthread_mutex_unlock(&lock);
     return i;
 }
 
 static Handle *get_handle(MSIHANDLE h, int type)
 {
-    if (h == 0 || h >= handle_count || handles[h].type != type) return NULL;
-    return &handles[h];
+    Handle *found = NULL;
+    pthread_mutex_lock(&lock);
+    if (h < handle_count && handles[h] && handles[h]->type == type) found = handles[h];
+    pthread_mutex_unlock(&lock);
+    return found;
 }
 
 static UINT error_code(GError *e, UINT fallback)
@@ -215,13 +231,16 @@ static UINT error_code(GError *e, UINT fallback)
 
 UINT MsiCloseHandle(MSIHANDLE h)
 {
+    Handle *found = NULL;
     if (h == 0) return ERROR_SUCCESS;
-    if (h >= handle_count || handles[h].type == H_FREE) return ERROR_INVALID_HANDLE;
     pthread_mutex_lock(&lock);
-    if (handles[h].obj) g_object_unref(handles[h].obj);
-    free(handles[h].stream);
-    memset(&handles[h], 0, sizeof(Handle));
+    if (h < handle_count) { found = handles[h]; handles[h] = NULL; }
     pthread_mutex_unlock(&lock);
+    if (!found) return ERROR_INVALID_HANDLE;
+    if (found->obj) g_object_unref(found->obj);
+    if (found->types) g_object_unref(found->types);
+    free(found->stream);
+    free(found);
     return ERROR_SUCCESS;
 }
 
@@ -229,7 +248,7 @@ UINT MsiCloseAllHandles(void)
 {
     UINT i, n = 0;
     for (i = 1; i < handle_count; i++)
-        if (handles[i].type != H_FREE) { MsiCloseHandle(i); n++; }
+        if (MsiCloseHandle(i) == ERROR_SUCCESS) n++;
     return n;
 }
 
@@ -239,7 +258,7 @@ UINT MsiOpenDatabaseW(const WCHAR *path, const WCHAR *persist, MSIHANDLE *phData
     uintptr_t mode = (uintptr_t)persist;
     unsigned flags;
     GError *e = NULL;
-    char *p = u8(path);
+    char *p = native_path(path);
     if (!p || !phDatabase) { free(p); return ERROR_INVALID_PARAMETER; }
     /* MSIDBOPEN_READONLY 0, TRANSACT 1, DIRECT 2, CREATE 3, CREATEDIRECT 4 (+ PATCHFILE 16) */
     mode &= ~(uintptr_t)16;
@@ -249,7 +268,7 @@ UINT MsiOpenDatabaseW(const WCHAR *path, const WCHAR *persist, MSIHANDLE *phData
     LibmsiDatabase *db = libmsi_database_new(p, flags, NULL, &e);
     free(p);
     if (!db) { if (e) g_error_free(e); return ERROR_OPEN_FAILED; }
-    *phDatabase = new_handle(H_DATABASE, db);
+    *phDatabase = new_handle(H_DATABASE, db, NULL);
     return ERROR_SUCCESS;
 }
 
@@ -285,7 +304,7 @@ UINT MsiDatabaseGetPrimaryKeysW(MSIHANDLE hDatabase, const WCHAR *table, MSIHAND
     LibmsiRecord *rec = libmsi_database_get_primary_keys(d->obj, t, &e);
     free(t);
     if (!rec) return error_code(e, ERROR_INVALID_TABLE);
-    *phRecord = new_handle(H_RECORD, rec);
+    *phRecord = new_handle(H_RECORD, rec, NULL);
     return ERROR_SUCCESS;
 }
 
@@ -299,7 +318,7 @@ UINT MsiDatabaseOpenViewW(MSIHANDLE hDatabase, const WCHAR *query, MSIHANDLE *ph
     LibmsiQuery *v = libmsi_query_new(d->obj, q, &e);
     free(q);
     if (!v) return error_code(e, ERROR_BAD_QUERY_SYNTAX);
-    *phView = new_handle(H_VIEW, v);
+    *phView = new_handle(H_VIEW, v, NULL);
     return ERROR_SUCCESS;
 }
 
@@ -321,7 +340,8 @@ UINT MsiViewFetch(MSIHANDLE hView, MSIHANDLE *phRecord)
     if (!phRecord) return ERROR_INVALID_PARAMETER;
     LibmsiRecord *rec = libmsi_query_fetch(v->obj, &e);
     if (!rec) return e ? error_code(e, ERROR_FUNCTION_FAILED) : ERROR_NO_MORE_ITEMS;
-    *phRecord = new_handle(H_RECORD, rec);
+    if (!v->types) v->types = libmsi_query_get_column_info(v->obj, 1, NULL);
+    *phRecord = new_handle(H_RECORD, rec, v->types);
     return ERROR_SUCCESS;
 }
 
@@ -339,13 +359,13 @@ UINT MsiViewGetColumnInfo(MSIHANDLE hView, int eColumnInfo, MSIHANDLE *phRecord)
     if (!phRecord || eColumnInfo < 0 || eColumnInfo > 1) return ERROR_INVALID_PARAMETER;
     LibmsiRecord *rec = libmsi_query_get_column_info(v->obj, eColumnInfo, &e);
     if (!rec) return error_code(e, ERROR_FUNCTION_FAILED);
-    *phRecord = new_handle(H_RECORD, rec);
+    *phRecord = new_handle(H_RECORD, rec, NULL);
     return ERROR_SUCCESS;
 }
 
 MSIHANDLE MsiCreateRecord(UINT cParams)
 {
-    return new_handle(H_RECORD, libmsi_record_new(cParams));
+    return new_handle(H_RECORD, libmsi_record_new(cParams), NULL);
 }
 
 MSIHANDLE MsiGetLastErrorRecord(void)
@@ -365,10 +385,23 @@ int MsiRecordIsNull(MSIHANDLE hRecord, UINT field)
     return !r || libmsi_record_is_null(r->obj, field);
 }
 
+/* The column type's letter of a fetched record's field ('s', 'l', 'i', 'v' ...), 0 if unknown. */
+static char column_type(Handle *r, UINT field)
+{
+    char *t, c = 0;
+    if (!r->types || field == 0 || field > libmsi_record_get_field_count(r->types)) return 0;
+    t = libmsi_record_get_string(r->types, field);
+    if (t) c = (char)(t[0] | 0x20);
+    g_free(t);
+    return c;
+}
+
 /* A stream field: libmsi hands out a stream only for those. */
 static int is_stream(Handle *r, UINT field)
 {
     GInputStream *s;
+    char type = column_type(r, field);
+    if (type) return type == 'v' && !libmsi_record_is_null(r->obj, field);
     if (field == 0 || field > libmsi_record_get_field_count(r->obj) || libmsi_record_is_null(r->obj, field)) return 0;
     s = libmsi_record_get_stream(r->obj, field);
     if (s) g_object_unref(s);
@@ -443,11 +476,7 @@ UINT MsiRecordDataSize(MSIHANDLE hRecord, UINT field)
     WCHAR *w = u16(s, &len);
     free(w);
     /* an integer field counts sizeof(int), as in msi.dll */
-    if (parse_int(s, &v)) {
-        char buf[16];
-        snprintf(buf, sizeof buf, "%d", v);
-        if (strcmp(buf, s) == 0) len = sizeof(int);
-    }
+    if (column_type(r, field) == 'i' || (!r->types && parse_int(s, &v))) len = sizeof(int);
     g_free(s);
     return (UINT)len;
 }
@@ -804,7 +833,7 @@ static UINT install_product(const char *package, char **props)
 
 UINT MsiInstallProductW(const WCHAR *szPackagePath, const WCHAR *szCommandLine)
 {
-    char *package = u8(szPackagePath), *cmd = u8(szCommandLine);
+    char *package = native_path(szPackagePath), *cmd = u8(szCommandLine);
     UINT r;
     log_line("MsiInstallProduct package=\"%s\" commandline=\"%s\" uilevel=%d", package ? package : "", cmd ? cmd : "", ui_level);
     if (!package) r = ERROR_INVALID_PARAMETER;
@@ -881,7 +910,7 @@ int MsiSetInternalUI(int dwUILevel, void **phWnd)
 UINT MsiEnableLogW(UINT dwLogMode, const WCHAR *szLogFile, UINT dwLogAttributes)
 {
     free(log_file);
-    log_file = u8(szLogFile);
+    log_file = native_path(szLogFile);
     if (log_file && !*log_file) { free(log_file); log_file = NULL; }
     if (log_file && !(dwLogAttributes & 1)) { FILE *f = fopen(log_file, "w"); if (f) fclose(f); }
     log_line("MsiEnableLog mode=0x%x file=\"%s\" attributes=0x%x", dwLogMode, log_file ? log_file : "", dwLogAttributes);
