@@ -21,8 +21,16 @@ namespace torneTec.SetupGen.Helpers.MsiFileAccess
         {
             MsiFileInfo = new FileInfo(fileName);
             MsInstallerConnector = new MsInstallerConnector(fileName);
-            MsiPropertyStore = new MsiPropertyStore(MsInstallerConnector);
-            MsiFeatures = new MsiFeatureStore(MsInstallerConnector);
+            try
+            {
+                MsiPropertyStore = new MsiPropertyStore(MsInstallerConnector);
+                MsiFeatures = new MsiFeatureStore(MsInstallerConnector);
+            }
+            catch
+            {
+                MsInstallerConnector.Close();
+                throw;
+            }
         }
 
         public FileInfo MsiFileInfo { get; private set; }
