@@ -18,7 +18,7 @@ namespace torneTec.SetupGen.MasterSetup.Helper.Exceptions
             Exception e = (Exception)args.ExceptionObject;
             // The torneTecMasterSetup folder is not created here, and StreamWriter fails if it is
             // missing. The file is opened for appending in UTF-8, so earlier entries are kept.
-            string fileName = Path.Combine(Path.GetTempPath(), "torneTecMasterSetup", "torneTec_MasterSetup.log");
+            string fileName = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "torneTecMasterSetup", "torneTec_MasterSetup.log");
             string message = DateTime.Now.ToString(CultureInfo.InvariantCulture) + " ERROR torneTec.SetupGen.MasterSetup: Execution ended with error";
 
             // Write to log file

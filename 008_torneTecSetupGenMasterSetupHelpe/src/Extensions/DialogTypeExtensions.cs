@@ -5,7 +5,7 @@
  * cancel, and there are small list helpers. Search-term highlighting wraps matches in bracket tags
  * carrying the brush colour from application resources. The array highlight methods join the items
  * with ##### and split them back after processing, and TryHighlightSearchTerm rejects terms
- * containing # or [.
+ * containing #, [ or ].
  */
 using System;
 using System.Collections.Generic;
@@ -462,10 +462,10 @@ namespace torneTec.SetupGen.MasterSetup.Helper.Extensions
         {
             try
             {
-                // Terms containing # or [ are rejected first; the term is then escaped and
+                // Terms containing #, [ or ] are rejected first; the term is then escaped and
                 // compiled exactly as in HighlightSearchTerm, so true means the pattern parses and
                 // the brush exists, and a null term ends in the catch as false.
-                if (searchTerm.Contains('#') || searchTerm.Contains('[') || searchTerm.Contains('['))
+                if (searchTerm.Contains('#') || searchTerm.Contains('[') || searchTerm.Contains(']'))
                     return false;
 
                 var brush = Application.Current.Resources["HighlightSearchTermBrush"] as SolidColorBrush;

@@ -34,8 +34,8 @@ namespace torneTec.SetupGen.MasterSetup.Helper.FileSystem
                         while (parentInfo?.Parent != null)
                         {
                               parentInfo.Refresh();
-                              var fileName1 = Path.Combine(parentInfo.FullName, @"Config\tornetec.vs");
-                              var fileName2 = Path.Combine(parentInfo.FullName,
+                              var fileName1 = System.IO.Path.Combine(parentInfo.FullName, @"Config\tornetec.vs");
+                              var fileName2 = System.IO.Path.Combine(parentInfo.FullName,
                                     @"InstallationSet\Info\InstallationSetInstance.xml");
                               if (File.Exists(fileName1) || File.Exists(fileName2))
                               {

@@ -34,7 +34,7 @@ namespace torneTec.SetupGen.MasterSetup.Helper.InstallationManager
             // Files\Common Files, which gives
             // ...\torneTec\InstallationManager\bin\InstallationManager.exe. The result is this
             // combined path even when no file exists there; callers test for existence themselves.
-            path = Path.Combine(Environment.GetEnvironmentVariable("CommonProgramW6432"), imPath);
+            path = System.IO.Path.Combine(Environment.GetEnvironmentVariable("CommonProgramW6432"), imPath);
             Logger.Instance.LogTraceMessage("Local Installation Manager: <" + path + ">");
             return path;
         }

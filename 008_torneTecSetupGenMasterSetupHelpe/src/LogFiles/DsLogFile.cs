@@ -17,7 +17,7 @@ using torneTec.SetupGen.Helpers.Logging;
 using torneTec.SetupGen.MasterSetup.Helper.Errors;
 using torneTec.SetupGen.MasterSetup.Helper.Properties;
 using Tornetec.SetupGen.Logging;
-using NLog;
+using LogLevel = NLog.LogLevel;
 
 namespace torneTec.SetupGen.MasterSetup.Helper.LogFiles
 {
@@ -135,7 +135,7 @@ namespace torneTec.SetupGen.MasterSetup.Helper.LogFiles
             sourceDirectory.Refresh();
             // Runs even after a caught error, so once the early checks pass, later messages always
             // go to the master-setup log name inside targetDir.
-            Logger.Instance.SetNewLoggingFile(Path.Combine(targetDir, MasterSetupLogName));
+            Logger.Instance.SetNewLoggingFile(System.IO.Path.Combine(targetDir, MasterSetupLogName));
         }
 
         /// <summary>
@@ -180,7 +180,7 @@ namespace torneTec.SetupGen.MasterSetup.Helper.LogFiles
                         {
                             // Builds the pre-master-setup name with "_" plus the stored timestamp
                             // before ".log", next to the extra master-setup log.
-                            var additionalPreLogfile = Path.Combine(additionalLogDir.DirectoryName,
+                            var additionalPreLogfile = System.IO.Path.Combine(additionalLogDir.DirectoryName,
                                 "torneTec_PreMastersetup_" + TimeStampForLogfileName + ".log");
                             LogFileDiff.WriteLogfileDifferenceToNewLogfile(logFile.FullName, additionalPreLogfile,
                                 preMasterSetupLogLineCount);
@@ -210,7 +210,7 @@ namespace torneTec.SetupGen.MasterSetup.Helper.LogFiles
                 if (sourceFile == null)
                     return;
 
-                var targetLogFile = new FileInfo(Path.Combine(targetDir, sourceFile.Name));
+                var targetLogFile = new FileInfo(System.IO.Path.Combine(targetDir, sourceFile.Name));
 
                 // A new target is a plain copy with no banner; only an existing target gets the
                 // separator block and the appended text.
@@ -339,7 +339,7 @@ namespace torneTec.SetupGen.MasterSetup.Helper.LogFiles
             {
                 // For example, folder D:\Logs and time T give D:\Logs\…_MasterSetup_T.log.
                 AdditionalLogFileToUse =
-                    Path.Combine(additionalLogfilePath, "torneTec_MasterSetup_" + TimeStampForLogfileName + ".log");
+                    System.IO.Path.Combine(additionalLogfilePath, "torneTec_MasterSetup_" + TimeStampForLogfileName + ".log");
                 if (!Directory.Exists(additionalLogfilePath)) Directory.CreateDirectory(additionalLogfilePath);
 
                 var logLocationText = string.Format(Resources.Logfile_location_text, actualLogFilePath);

@@ -71,9 +71,8 @@ namespace torneTec.SetupGen.MasterSetup.Helper.PreSelection
                         {
                             // Names are compared ordinally and case-sensitively. Several matching
                             // Release nodes all add to the same list. A Release without a Name
-                            // attribute makes the indexer return null, and the .Value access
-                            // throws into the outer catch.
-                            if ((releaseNode.Attributes != null) && (releaseNode.Attributes["Name"].Value == dvdReleaseName))
+                            // attribute is reported through the message and skipped.
+                            if ((releaseNode.Attributes?["Name"] != null) && (releaseNode.Attributes["Name"].Value == dvdReleaseName))
                             {
                                 Logger.Instance.LogTraceMessage("Found matching entry for <" + dvdReleaseName + ">");
 
@@ -93,7 +92,7 @@ namespace torneTec.SetupGen.MasterSetup.Helper.PreSelection
                                     }
                                 }
                             }
-                            else if (releaseNode.Attributes != null)
+                            else if (releaseNode.Attributes?["Name"] != null)
                             {
                                 Logger.Instance.LogTraceMessage("Ignoring <" + releaseNode.Attributes["Name"].Value +
                                   "> is not matching <" + dvdReleaseName + "> of this setup.");

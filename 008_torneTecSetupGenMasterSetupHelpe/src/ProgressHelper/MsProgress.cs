@@ -59,7 +59,7 @@ namespace torneTec.SetupGen.MasterSetup.Helper.ProgressHelper
 
         static MsProgress()
         {
-            progressTextDivider = PROGRESS_MASTER_SETUP_RESERVED_PRE_INSTALL;
+            progressTextDivider = PROGRESS_MAX / 100;
             // Starts at 1, so a message value of 1 does not change it.
             CurrentOverAllProgress = 1;
         }

@@ -84,7 +84,7 @@ namespace torneTec.SetupGen.MasterSetup.Helper.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Logfile location (read only).
+        ///   Looks up a localized string similar to Logfile location (read only): {0}.
         /// </summary>
         internal static string Logfile_location_text {
             get {
