@@ -12,6 +12,7 @@ using torneTec.SetupGen.MasterSetup.Helper.Cryptography;
 using torneTec.SetupGen.MasterSetup.Helper.Errors;
 using torneTec.SetupGen.MasterSetup.Helper.Exceptions;
 using torneTec.SetupGen.MasterSetup.Helper.FileSystem;
+using torneTec.SetupGen.MasterSetup.Helper.InstallationManager;
 using torneTec.SetupGen.MasterSetup.Helper.LogFiles;
 using torneTec.SetupGen.MasterSetup.Helper.MsiHelper;
 using torneTec.SetupGen.MasterSetup.Helper.ObjectHelper;
@@ -239,6 +240,49 @@ namespace MasterSetupHelper.Tests
         }
 
         [Fact]
+        public void ArpEntriesAreMadeForTheInstancesOfEachMainCode()
+        {
+            Registry.LocalMachine.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Uninstall").Dispose();
+            var main = new Guid("6f1a0000-0000-0000-0000-000000000000");
+
+            var entries = Arp.GetTornetecInstallationArpMainEntries(new List<Guid> { main, main });
+
+            Assert.Equal(15, entries.Count);
+            Assert.DoesNotContain(entries.Keys, g => g.ToString().EndsWith("0"));
+            Assert.Contains(new Guid("6f1a0000-0000-0000-0000-00000000000f"), entries.Keys);
+            Assert.Equal(16, Arp.GetTornetecInstallationArpMainEntries(new List<Guid> { main }, true).Count);
+        }
+
+        [Fact]
+        public void InstallationManagerRunOnceEntryStartsTheInstalledExe()
+        {
+            const string runOnce = "Software\\Microsoft\\Windows\\CurrentVersion\\RunOnce";
+            var common = NewFolder();
+            var old = Environment.GetEnvironmentVariable("CommonProgramW6432");
+            try
+            {
+                Environment.SetEnvironmentVariable("CommonProgramW6432", common);
+                InstallationManager.CreateInstallationManagerRunOnceKey();
+                using (var key = Registry.LocalMachine.OpenSubKey(runOnce))
+                    Assert.Null(key?.GetValue("torneTec_MS2_StartIMGui"));
+
+                var exe = System.IO.Path.Combine(common, "torneTec", "InstallationManager", "bin", "InstallationManager.exe");
+                Directory.CreateDirectory(System.IO.Path.GetDirectoryName(exe));
+                File.WriteAllText(exe, "");
+                InstallationManager.CreateInstallationManagerRunOnceKey();
+                using (var key = Registry.LocalMachine.OpenSubKey(runOnce))
+                    Assert.Equal("cmd /c \"start \"InstallationManager.exe\" \"" + System.IO.Path.Combine(common, "torneTec\\InstallationManager\\bin\\InstallationManager.exe") + "\"\"",
+                        key.GetValue("torneTec_MS2_StartIMGui"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("CommonProgramW6432", old);
+                using (var key = Registry.LocalMachine.OpenSubKey(runOnce, true))
+                    key?.DeleteValue("torneTec_MS2_StartIMGui", false);
+            }
+        }
+
+        [Fact]
         public void ConflictingGuiLessProgramIsFoundAndKilled()
         {
             // A copy of sleep under an own name, so that no other process on the machine matches.
@@ -254,14 +298,27 @@ namespace MasterSetupHelper.Tests
 
             using (var process = Process.Start(exe, "60"))
             {
-                Assert.True(manager.ConflictingProgramsRunning);
-                Assert.Equal(new[] { "mshconflict" }, manager.ConflictingGuiLessPrograms);
-                Assert.Empty(manager.ConflictingGuiPrograms);
+                Assert.True(Snapshot(() => manager.ConflictingProgramsRunning));
+                Assert.Equal(new[] { "mshconflict" }, Snapshot(() => manager.ConflictingGuiLessPrograms));
+                Assert.Empty(Snapshot(() => manager.ConflictingGuiPrograms));
 
                 Assert.True(manager.KillConflictingGuilessPrograms());
                 Assert.True(process.WaitForExit(10000));
             }
-            Assert.False(manager.ConflictingProgramsRunning);
+            Assert.False(Snapshot(() => manager.ConflictingProgramsRunning));
+        }
+
+        /// <summary>
+        /// Windows takes the process names in the GetProcesses snapshot; Mono reads a name when it
+        /// is asked for, so another process of the machine that ends meanwhile throws: ask again.
+        /// </summary>
+        private static T Snapshot<T>(Func<T> query)
+        {
+            for (var i = 0; ; i++)
+            {
+                try { return query(); }
+                catch (InvalidOperationException) when (i < 5) { }
+            }
         }
 
         [DataContract]
