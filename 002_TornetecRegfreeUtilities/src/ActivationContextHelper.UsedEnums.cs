@@ -4,7 +4,8 @@ namespace Tornetec.Regfree.Utilities
     {
         None,
         External,
-        Internal
+        Internal,
+        Never
     }
 
     /// <summary>

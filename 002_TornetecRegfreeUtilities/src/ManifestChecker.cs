@@ -418,7 +418,7 @@ namespace Tornetec.Regfree.Utilities
                 {
                     foreach (var fileEntry in assemblyToBeChecked.Manifest.file)
                     {
-                        isComClass = fileEntry.typelib != null || fileEntry.comClass != null || fileEntry.comInterfaceProxyStub != null;
+                        isComClass = isComClass || fileEntry.typelib != null || fileEntry.comClass != null || fileEntry.comInterfaceProxyStub != null;
                         if (isComClass)
                         {
                             break;
@@ -746,6 +746,12 @@ namespace Tornetec.Regfree.Utilities
                         }
 
                         string processorArchitecture = dependency.dependentAssembly.assemblyIdentity.processorArchitecture;
+                        if (string.IsNullOrEmpty(processorArchitecture))
+                        {
+                            // no processorArchitecture: the dependency asks for none
+                            continue;
+                        }
+
                         if (processorArchitecture.Equals(System.Reflection.ProcessorArchitecture.X86.ToString(), StringComparison.OrdinalIgnoreCase))
                         {
                             isX86Needed = true;

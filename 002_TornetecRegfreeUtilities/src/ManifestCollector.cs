@@ -356,12 +356,12 @@ namespace Tornetec.Regfree.Utilities
 
                     mainAssembly.AddManifestDependency(assembly);
 
-                    string newRelativePath;
+                    string relativeManifestError;
 
-                    var external = assembly.CheckWriteRelativeManifest(Path.GetDirectoryName(mainAssembly.FileName), ManifestMerge, out newRelativePath);
+                    var external = assembly.CheckWriteRelativeManifest(Path.GetDirectoryName(mainAssembly.FileName), ManifestMerge, out relativeManifestError);
 
                     if (external == null)
-                        ReportError(Properties.Resources.ErrorCreatingManifest, mainAssembly.FileName, newRelativePath);
+                        ReportError(Properties.Resources.ErrorCreatingManifest, assembly.FileName, relativeManifestError);
 
                     if (!string.IsNullOrEmpty(external))
                     {
@@ -386,7 +386,7 @@ namespace Tornetec.Regfree.Utilities
                     if (externalManifestName.Length == 0)
                         externalManifestName = mainAssembly.ExternalManifestName;
 
-                    if (AssemblyConverter.TryToFile(externalManifestName, mainAssembly.Manifest, out manifestWriteWarnings))
+                    if (mainAssembly.ExportManifest(externalManifestName, NewManifestBehavior, out manifestWriteWarnings))
                     {
                         ReportResult(Properties.Resources.ManifestCollectorSuccessWritingExternalManifest, externalManifestName);
 
@@ -414,7 +414,7 @@ namespace Tornetec.Regfree.Utilities
                     }
                     else
                     {
-                        ReportError(Properties.Resources.ErrorWritingExternalManifest, mainAssembly.ExternalManifestName, manifestWriteWarnings);
+                        ReportError(Properties.Resources.ErrorWritingExternalManifest, externalManifestName, manifestWriteWarnings);
                     }
                 }
                 else
@@ -701,9 +701,10 @@ namespace Tornetec.Regfree.Utilities
 
             var ownProcess = Process.GetCurrentProcess();
 
-            if (whoIsLocking.Any(x => x.Id == ownProcess.Id))
+            whoIsLocking.RemoveAll(x => x.Id == ownProcess.Id);
+            if (!whoIsLocking.Any())
             {
-                whoIsLocking.Remove(ownProcess);
+                return;
             }
 
             var attemptsLeft = 60;
@@ -713,6 +714,7 @@ namespace Tornetec.Regfree.Utilities
                 Thread.Sleep(1000);
 
                 whoIsLocking = Win32ProcessHelper.WhoIsLocking(assembly.FileName);
+                whoIsLocking?.RemoveAll(x => x.Id == ownProcess.Id);
 
                 if ((whoIsLocking == null) || (!whoIsLocking.Any()))
                 {

@@ -81,12 +81,21 @@ namespace Tornetec.Regfree.Utilities
                 try
                 {
                     doc.Validate(ValidationHandler);
-                    validationFailed = false;
+                    // a schema that does not declare the root element leaves it unvalidated
+                    if (doc.DocumentElement.SchemaInfo.Validity == XmlSchemaValidity.Valid)
+                    {
+                        validationFailed = false;
+                    }
                 }
                 catch (XmlSchemaValidationException e)
                 {
                     errors = e.ToString();
                 }
+            }
+
+            if (validationFailed)
+            {
+                errors += errorMessage.ToString();
             }
 
             return validationFailed;

@@ -385,8 +385,9 @@ namespace Tornetec.Regfree.Utilities
         {
             // Now we calculate the address where the rva resides ...
             var fileOffset = this.RvaToFileOffset(rva);
-            // Returns IntPtr.Zero when the computed file offset lies past the file size.
-            if (fileOffset > this.fileSize)
+            // Returns IntPtr.Zero when no section holds the rva (offset 0) or the computed file
+            // offset lies past the file size.
+            if (fileOffset == 0 || fileOffset > this.fileSize)
             {
                 return IntPtr.Zero;
             }
@@ -461,9 +462,9 @@ namespace Tornetec.Regfree.Utilities
                 var start = section.VirtualAddress;
                 var stop = start + size;
 
-                // Both bounds are inclusive; e.g. a section at VirtualAddress 0x2000 with size
-                // 0x1000 matches rvas 0x2000 through 0x3000.
-                if ((rva >= start) && (rva <= stop))
+                // The upper bound is exclusive; e.g. a section at VirtualAddress 0x2000 with size
+                // 0x1000 matches rvas 0x2000 through 0x2FFF.
+                if ((rva >= start) && (rva < stop))
                 {
                     // The address keeps its distance from the section start in the file: rva
                     // 0x2010 in a section at 0x2000 whose raw data starts at 0x400 gives offset

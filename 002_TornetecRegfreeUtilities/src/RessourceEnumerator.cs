@@ -68,7 +68,7 @@ namespace Tornetec.Regfree.Utilities
             }
             else
             {
-                name = Marshal.PtrToStringAuto(resourceName);
+                name = Marshal.PtrToStringUni(resourceName);
             }
 
             string type;
@@ -80,7 +80,7 @@ namespace Tornetec.Regfree.Utilities
             }
             else
             {
-                type = Marshal.PtrToStringAuto(resourceType);
+                type = Marshal.PtrToStringUni(resourceType);
             }
 
             list.Add(new NativeRessource { Name = name, RessourceType = type, Language = languageId });
