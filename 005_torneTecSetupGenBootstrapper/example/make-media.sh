@@ -39,11 +39,11 @@ idt CT_BS_Info "Property${T}Value" "s72${T}L0" "CT_BS_Info${T}Property" \
 idt CT_Custom_Properties "Property${T}Value" "s72${T}L0" "CT_Custom_Properties${T}Property" "CP_KEEPTARGETDIR${T}false"
 idt CT_BS_Action "Name${T}Condition${T}UI${T}Executable${T}TrueActionArguments${T}FalseActionArguments${T}UIErrorMessage${T}IsVital${T}PostMsi${T}SequenceNumber${T}IsInternal" \
   "s72${T}S255${T}I2${T}S255${T}S0${T}S0${T}S0${T}I2${T}I2${T}I4${T}I2" "CT_BS_Action${T}Name" \
-  "CreateBootstrapperDir${T}_BsInstall${T}0${T}General${T}CreateFolder;-folder [InstalledBootstrapperPath]${T}${T}${T}1${T}0${T}5${T}1" \
-  "CreateTargetDir${T}_BsInstall${T}0${T}General${T}CreateFolder;-folder [DSTARGETDIR]${T}${T}${T}1${T}0${T}10${T}1" \
-  "ExtractDocs${T}_BsInstall${T}0${T}General${T}ExtractZipFile;-zipFile docs.zip;-target [DSTARGETDIR]${T}${T}${T}1${T}1${T}100${T}1" \
+  "CreateBootstrapperDir${T}[_BsInstall]${T}0${T}General${T}CreateFolder;-folder [InstalledBootstrapperPath]${T}${T}${T}1${T}0${T}5${T}1" \
+  "CreateTargetDir${T}[_BsInstall]${T}0${T}General${T}CreateFolder;-folder [DSTARGETDIR]${T}${T}${T}1${T}0${T}10${T}1" \
+  "ExtractDocs${T}[_BsInstall]${T}0${T}General${T}ExtractZipFile;-zipFile docs.zip;-target [DSTARGETDIR]${T}${T}${T}1${T}1${T}100${T}1" \
   ${EXTRA_ACTIONS:+"${EXTRA_ACTIONS//|/$T}"} \
-  ${CHILD_MEDIA:+"RunChildSetup${T}_BsInstall${T}0${T}RunBootstrapperSetup${T}--install --all --test --ignorependingreboot --msisearchpath=$CHILD_MEDIA${T}${T}${T}1${T}1${T}110${T}1"}
+  ${CHILD_MEDIA:+"RunChildSetup${T}[_BsInstall]${T}0${T}RunBootstrapperSetup${T}--install --all --test --ignorependingreboot --msisearchpath=$CHILD_MEDIA${T}${T}${T}1${T}1${T}110${T}1"}
 idt CT_BS_Binaries "Name${T}Length${T}Value" "s72${T}i4${T}v0" "CT_BS_Binaries${T}Name" \
   "ReducedPackageDB${T}$(stat -c %s "$WORK/CT_BS_Binaries/ReducedPackageDB.bin")${T}ReducedPackageDB.bin"
 (cd "$WORK" && msibuild "$MEDIA/$NAME.msi" $(for t in *.idt; do printf -- '-i %s ' "$t"; done))

@@ -29,6 +29,7 @@ namespace Bootstrapper.Tests
             // The runs' temp folder (their logs until they end).
             Set("TMPDIR", "tmp");
             Environment.SetEnvironmentVariable("MONO_IOMAP", "all");
+            Tornetec.SetupGen.Logging.Logger.Instance.Init(Tornetec.SetupGen.Logging.Modes.File, Path.Combine(Root, "tests.log"), "Bootstrapper.Tests", null);
         }
 
         public static void Init() { }
