@@ -26,7 +26,7 @@ namespace torneTec.SetupGen.Bootstrapper.ExternalResources
         /// </summary>
         public void ConfigureControlDeskNG(string installState)
         {
-            string folder = Globals.Properties.GetProperty("CommonAppDataFolder") + "torneTec\\" + Globals.Properties.GetProperty("CLEANMAINPRODUCTCODE") + "\\ControlDesk";
+            string folder = Path.Combine(Globals.Properties.GetProperty("CommonAppDataFolder"), "torneTec", Globals.Properties.GetProperty("CLEANMAINPRODUCTCODE"), "ControlDesk");
             if ("install" == installState)
             {
                 Directory.CreateDirectory(folder);

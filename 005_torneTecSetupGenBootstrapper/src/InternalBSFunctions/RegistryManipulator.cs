@@ -27,7 +27,7 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
         public static void CreateLocalLicenseStorage()
         {
             string productCode = Globals.Properties.GetProperty("CLEANMAINPRODUCTCODE");
-            string storage = Globals.Properties.GetProperty("CommonAppDataFolder") + "torneTec\\" + productCode;
+            string storage = Path.Combine(Globals.Properties.GetProperty("CommonAppDataFolder"), "torneTec", productCode);
             try
             {
                 using (RegistryKey key = Registry.LocalMachine.CreateSubKey(LicenseMapKey))

@@ -18,7 +18,7 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
     {
         public void ConfigureSystemDeskStandard(bool install, string version)
         {
-            string target = Globals.Properties.GetProperty("CommonAppDataFolder") + "torneTec\\" + Globals.Properties.GetProperty("CLEANMAINPRODUCTCODE") + "\\SystemDesk\\" + version;
+            string target = Path.Combine(Globals.Properties.GetProperty("CommonAppDataFolder"), "torneTec", Globals.Properties.GetProperty("CLEANMAINPRODUCTCODE"), "SystemDesk", version);
             try
             {
                 if (install)
