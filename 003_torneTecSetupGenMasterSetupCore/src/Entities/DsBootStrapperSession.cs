@@ -972,7 +972,7 @@ namespace torneTec.SetupGen.MasterSetup.Core.Entities
                     bootStrapperInput.Features.AddRange(this.SetupForeignFeatures);
 
                     // add bootstrapper specific properties
-                    bootStrapperInput.DsUserInputProduct.DsBootStrapperProperties["_MsiInstallSuccessful"] = "1";
+                    bootStrapperInput.DsUserInputProduct.DsBootStrapperProperties["_BsMsiInstallSuccessful"] = "1";
                     bootStrapperInput.DsUserInputProduct.DsBootStrapperProperties["_BS_INSTANCE_ID"] = this.InstanceId;
 
                     string resultTargetDir = string.Empty;

@@ -8,7 +8,7 @@ using System.IO;
 using System.Xml.Serialization;
 using torneTec.SetupGen.MasterSetup.Core.Enums;
 using torneTec.SetupGen.MasterSetup.Core.Validation;
-using torneTec.SetupGen.MasterSetup.Core.Validation.MasterSetupValidationAttributes;
+using static torneTec.SetupGen.MasterSetup.Core.Validation.MasterSetupValidationAttributes;
 using torneTec.SetupGen.MasterSetup.Helper.ObjectHelper;
 using Tornetec.SetupGen.Logging;
 using torneTec.SetupGen.MasterSetup.Core.CommandParameters;

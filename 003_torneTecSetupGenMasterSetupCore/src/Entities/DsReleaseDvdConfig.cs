@@ -388,7 +388,7 @@ namespace torneTec.SetupGen.MasterSetup.Core.Entities
                 {
                     if (!s.MainProductCodeS.Equals(System.Guid.Empty))
                     {
-                        result.Add("Both Elements must be set at the same time in DVDInfo.xml for DsMsiSetup <" + s.DvdFolder + ">: MainProductCodeM or MainProductCodeS");
+                        result.Add("Both Elements must not be set at the same time in DVDInfo.xml for DsMsiSetup <" + s.DvdFolder + ">: MainProductCodeM or MainProductCodeS");
                     }
                 }
             }

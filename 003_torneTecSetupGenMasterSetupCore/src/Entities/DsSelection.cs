@@ -6,7 +6,7 @@ namespace torneTec.SetupGen.MasterSetup.Core.Entities
     using System.Runtime.Serialization;
     using System.Collections.Generic;
 
-    using torneTec.SetupGen.MasterSetup.Core.Validation.MasterSetupValidationAttributes;
+    using static torneTec.SetupGen.MasterSetup.Core.Validation.MasterSetupValidationAttributes;
 
     [DataContract(Namespace = "http://torneTec.SetupGen.MasterSetup.Entities")]
     public class DsSelection : DsEntityBase

@@ -1,7 +1,7 @@
 namespace torneTec.SetupGen.MasterSetup.Core.Entities
 {
 
-    using torneTec.SetupGen.MasterSetup.Core.Validation.MasterSetupValidationAttributes;
+    using static torneTec.SetupGen.MasterSetup.Core.Validation.MasterSetupValidationAttributes;
 
     using torneTec.SetupGen.MasterSetup.DataAccess;
     using System;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Runtime.Serialization;
 using torneTec.SetupGen.MasterSetup.Core.Validation;
-using torneTec.SetupGen.MasterSetup.Core.Validation.MasterSetupValidationAttributes;
+using static torneTec.SetupGen.MasterSetup.Core.Validation.MasterSetupValidationAttributes;
 
 namespace torneTec.SetupGen.MasterSetup.Core.Entities;
 
