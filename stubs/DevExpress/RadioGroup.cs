@@ -148,21 +148,16 @@ namespace DevExpress.XtraEditors.Controls
     public class RadioGroupItem
     {
         private bool enabled = true;
-        private string description;
 
         public RadioGroupItem(object value, string description)
         {
             Value = value;
-            this.description = description;
+            Description = description;
         }
 
-        public object Value { get; set; }
+        public object Value { get; private set; }
 
-        public string Description
-        {
-            get { return description; }
-            set { description = value; Changed(); }
-        }
+        public string Description { get; private set; }
 
         public bool Enabled
         {
