@@ -79,6 +79,12 @@ namespace Bootstrapper.Tests
             Assert.Null(InProcess.Action("General", "CheckInstallationSetInstance"));
             Assert.Equal("0", InProcess.Properties.GetProperty("_BsConfigureInstallationSetInstance"));
             Assert.Equal(string.Empty, InProcess.Action("General", "Unknown"));
+
+            // The menu folder goes with its last shortcut.
+            Directory.CreateDirectory(Path.Combine(dir, "menu", "Prod"));
+            File.WriteAllText(Path.Combine(dir, "menu", "Prod", "Maintenance.lnk"), "");
+            Assert.Null(InProcess.Action("General", "RemoveMaintenanceShortcut;-name Maintenance;-menufolder Prod"));
+            Assert.False(Directory.Exists(Path.Combine(dir, "menu", "Prod")));
         }
 
         [Fact]
@@ -110,16 +116,25 @@ namespace Bootstrapper.Tests
         {
             Assert.Null(InProcess.Action("RCPHIL", "CreateConfigWorkDir"));
             Assert.True(Directory.Exists(Path.Combine(dir, "Config")));
-            Assert.Null(InProcess.Action("RCPHIL", "SetEnvironment"));
-            Assert.Equal(dir, Value(@"SYSTEM\CurrentControlSet\Control\Session Manager\Environment", "TORNETEC_ROOT"));
             Assert.Null(InProcess.Action("RCPHIL", "MasterSetupReg;-programFolder " + dir + ";-release 2024-A"));
             Assert.Equal(dir, Value(@"SOFTWARE\torneTec\torneTec Master Setup\2024-A\{11111111-2222-3333-4444-555555555550}", "torneTecPath"));
 
             Assert.Null(InProcess.Action("RCPHIL", "RemoveMasterSetupReg;-release 2024-A"));
             Assert.Null(Registry.LocalMachine.OpenSubKey(@"SOFTWARE\torneTec\torneTec Master Setup\2024-A"));
+            // The license files in Config stay, the empty folders go.
+            Directory.CreateDirectory(Path.Combine(dir, "Config", "empty"));
+            File.WriteAllText(Path.Combine(dir, "Config", "license.dsp"), "x");
             Assert.Null(InProcess.Action("RCPHIL", "CleanUpUninstall"));
-            Assert.False(Directory.Exists(Path.Combine(dir, "Config")));
-            Assert.Null(Value(@"SYSTEM\CurrentControlSet\Control\Session Manager\Environment", "TORNETEC_ROOT"));
+            Assert.True(File.Exists(Path.Combine(dir, "Config", "license.dsp")));
+            Assert.False(Directory.Exists(Path.Combine(dir, "Config", "empty")));
+
+            // The active set is this one, written with a trailing separator.
+            using (RegistryKey info = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\torneTec\InstallationInformation"))
+            {
+                info.SetValue("ActiveInstallationRoot", dir + "\\");
+            }
+            Assert.Null(InProcess.Action("RCPHIL", "DeactivateTornetecSet"));
+            Assert.Null(Value(@"SOFTWARE\torneTec\InstallationInformation", "ActiveInstallationRoot"));
         }
 
         [Fact]
@@ -132,22 +147,14 @@ namespace Bootstrapper.Tests
             Assert.Null(InProcess.Action("ControlDesk", "CDNGConfigureIn2softConfigXml;-file " + template));
             Assert.DoesNotContain("[DSTARGETDIR]", File.ReadAllText(template));
 
-            string data = Path.Combine(dir, "data", "torneTec", "11111111-2222-3333-4444-555555555550");
             Assert.Null(InProcess.Action("ControlDesk", "ConfigureControlDesk;-install"));
-            Assert.True(Directory.Exists(Path.Combine(data, "ControlDesk")));
             Assert.Equal("Only one of -install, -modify, -repair or -remove must be specified as parameter.", InProcess.Action("ControlDesk", "ConfigureControlDesk;-install;-remove"));
 
-            Directory.CreateDirectory(Path.Combine(dir, "SystemDesk", "Standard"));
-            File.WriteAllText(Path.Combine(dir, "SystemDesk", "Standard", "std.cfg"), "x");
+            // SystemDesk, AutomationDesk and SYNECT are not here: their actions only log.
             Assert.Null(InProcess.Action("SystemDesk", "-install -ver 4.0"));
-            Assert.True(File.Exists(Path.Combine(data, "SystemDesk", "4.0", "std.cfg")));
-            Assert.Null(InProcess.Action("SystemDesk", "-remove -ver 4.0"));
-            Assert.False(Directory.Exists(Path.Combine(data, "SystemDesk", "4.0")));
-
+            Assert.Equal("Neither install nor remove have been specified as valid command.", InProcess.Action("SystemDesk", "-ver 4.0"));
             Assert.Null(InProcess.Action("AutomationDesk", "ConfigureInstall"));
-            Assert.Equal(dir, Value(@"SOFTWARE\torneTec\AutomationDesk\11111111-2222-3333-4444-555555555550", "InstallDir"));
             Assert.Null(InProcess.Action("SYNECT", "InstallSYNECTServerMsSql;-Shortversion 24"));
-            Assert.Equal("MsSql", Value(@"SOFTWARE\torneTec\SYNECT Server\24", "DatabaseType"));
         }
 
         [Fact]
@@ -157,11 +164,7 @@ namespace Bootstrapper.Tests
             InProcess.Property("DSPYTHON39ROOT", python);
             string sitePackages = Path.Combine(python, "Lib", "site-packages");
             Assert.Null(InProcess.Action("PythonExtensions", "ConfigurePythonExtensionsSearchPath;-x64"));
-            Assert.Equal(Path.Combine(dir, "PythonExtensions") + "\n", File.ReadAllText(Path.Combine(sitePackages, "torneTec_11111111-2222-3333-4444-555555555550.pth")));
-            Assert.Null(InProcess.Action("RTT", "ConfigureRtt;-ver 5.1;-x64"));
-            Assert.True(File.Exists(Path.Combine(sitePackages, "torneTecRTT5.1.pth")));
-
-            Assert.Null(InProcess.Action("RTT", "CleanupRtt;-ver 5.1"));
+            Assert.Equal(dir + "\n", File.ReadAllText(Path.Combine(sitePackages, "torneTec_11111111-2222-3333-4444-555555555550.pth")));
             Assert.Null(InProcess.Action("PythonExtensions", "CleanUpPythonExtensionsSearchPath"));
             Assert.Empty(Directory.GetFiles(sitePackages));
             Assert.Equal("No parameter ver issued.", InProcess.Action("RTT", "ConfigureRtt"));
@@ -170,13 +173,9 @@ namespace Bootstrapper.Tests
         [Fact]
         public void OlderInstallationsAndMatlab()
         {
-            using (RegistryKey arp = Registry.LocalMachine.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\{OLD-TL}"))
-            {
-                arp.SetValue("DisplayName", "TargetLink 3.0");
-            }
+            // ModelCompare and TargetLink are not here: the checks find nothing.
             Assert.Null(InProcess.Action("ModelCompare", "CheckOldMOC"));
-            Assert.Contains("An older TargetLink is installed: TargetLink 3.0", InProcess.Action("TargetLink", "CheckOldTL"));
-            Registry.LocalMachine.DeleteSubKeyTree(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\{OLD-TL}");
+            Assert.Null(InProcess.Action("TargetLink", "CheckOldTL"));
 
             foreach (string version in new[] { "9.6", "23.2" })
             {

@@ -1,13 +1,12 @@
 /*
- * ControlDesk configuration: its configuration folder in the product's ProgramData folder
- * (writable for every user), and the In2soft configuration file, whose [PROPERTY] references are
- * filled with the setup's values.
+ * ControlDesk configuration. ControlDesk is not here: ConfigureControlDeskNG only logs (its
+ * arguments name no file or registry key); ConfigureIn2softConfigXml fills the [PROPERTY]
+ * references of the In2soft configuration file its argument names with the setup's values.
  */
 using System;
 using System.IO;
 using System.Text;
 using torneTec.SetupGen.Bootstrapper.DataStores;
-using torneTec.SetupGen.Helpers;
 using Tornetec.SetupGen.Logging;
 
 namespace torneTec.SetupGen.Bootstrapper.ExternalResources
@@ -21,22 +20,11 @@ namespace torneTec.SetupGen.Bootstrapper.ExternalResources
     public class ControlDeskNGFunctions
     {
         /// <summary>
-        /// "install" creates the ControlDesk folder of the product's ProgramData folder, "remove"
-        /// deletes it.
+        /// installState: "install" or "remove".
         /// </summary>
         public void ConfigureControlDeskNG(string installState)
         {
-            string folder = Path.Combine(Globals.Properties.GetProperty("CommonAppDataFolder"), "torneTec", Globals.Properties.GetProperty("CLEANMAINPRODUCTCODE"), "ControlDesk");
-            if ("install" == installState)
-            {
-                Directory.CreateDirectory(folder);
-                Filesystem.SetFolderPermissionsEveryoneModify(folder);
-            }
-            else if ("remove" == installState && Directory.Exists(folder))
-            {
-                Directory.Delete(folder, true);
-            }
-            Logger.Instance.LogInfoMessage("ControlDesk configuration ({0}): <{1}>", installState, folder);
+            Logger.Instance.LogInfoMessage("ControlDesk configuration ({0}): ControlDesk is not on this system, nothing to configure.", installState);
         }
 
         public void ConfigureIn2softConfigXml(string file)

@@ -1,10 +1,9 @@
 /*
- * Makes the product's Python extensions (DSTARGETDIR\PythonExtensions) importable: a .pth file in
- * the site-packages folder of the Python installation names that folder, and the folder is recorded
- * under HKLM\SOFTWARE\torneTec\PythonExtensions.
+ * The Python search path of the product: a .pth file, torneTec_<CLEANMAINPRODUCTCODE>.pth, in the
+ * site-packages folder of the Python installation names DSTARGETDIR, so Python finds the modules
+ * there. ConfigurePythonExtensions only logs (it names no file or registry key).
  */
 using System.IO;
-using Microsoft.Win32;
 using torneTec.SetupGen.Bootstrapper.DataStores;
 using Tornetec.SetupGen.Logging;
 
@@ -12,27 +11,23 @@ namespace torneTec.SetupGen.Bootstrapper.ExternalResources
 {
     public class PythonExtensionsFunctions
     {
-        internal static string ExtensionsFolder
+        private static string PthFile(string sitePackagesRoot)
         {
-            get { return Path.Combine(Globals.Properties.GetProperty("DSTARGETDIR") ?? string.Empty, "PythonExtensions"); }
-        }
-
-        internal static string PthFile(string sitePackagesRoot, string name)
-        {
-            return Path.Combine(sitePackagesRoot, name + ".pth");
+            return Path.Combine(sitePackagesRoot, "torneTec_" + Globals.Properties.GetProperty("CLEANMAINPRODUCTCODE") + ".pth");
         }
 
         public void ConfigurePythonSearchPath(string sitePackagesRoot)
         {
             Directory.CreateDirectory(sitePackagesRoot);
-            string pth = PthFile(sitePackagesRoot, "torneTec_" + Globals.Properties.GetProperty("CLEANMAINPRODUCTCODE"));
-            File.WriteAllText(pth, ExtensionsFolder + "\n");
-            Logger.Instance.LogInfoMessage("Python search path <{0}>: <{1}>", pth, ExtensionsFolder);
+            string pth = PthFile(sitePackagesRoot);
+            string targetDir = Globals.Properties.GetProperty("DSTARGETDIR");
+            File.WriteAllText(pth, targetDir + "\n");
+            Logger.Instance.LogInfoMessage("Python search path <{0}>: <{1}>", pth, targetDir);
         }
 
         public void CleanUpPythonSearchPath(string sitePackagesRoot)
         {
-            string pth = PthFile(sitePackagesRoot, "torneTec_" + Globals.Properties.GetProperty("CLEANMAINPRODUCTCODE"));
+            string pth = PthFile(sitePackagesRoot);
             if (File.Exists(pth))
             {
                 File.Delete(pth);
@@ -42,10 +37,7 @@ namespace torneTec.SetupGen.Bootstrapper.ExternalResources
 
         public static void ConfigurePythonExtensions()
         {
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\torneTec\PythonExtensions"))
-            {
-                key.SetValue(Globals.Properties.GetProperty("CLEANMAINPRODUCTCODE"), ExtensionsFolder, RegistryValueKind.String);
-            }
+            Logger.Instance.LogInfoMessage("Python extensions configuration: the Python extensions are not on this system, nothing to configure.");
         }
     }
 }

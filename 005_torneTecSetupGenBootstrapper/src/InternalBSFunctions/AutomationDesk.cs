@@ -1,28 +1,19 @@
 /*
- * AutomationDesk finds its installations under HKLM\SOFTWARE\torneTec\AutomationDesk\<product>
- * (InstallDir); "install" writes this product's entry, "remove" deletes it.
+ * AutomationDesk configuration: AutomationDesk is not here and the action names no file or
+ * registry key, so it only logs.
  */
-using Microsoft.Win32;
-using torneTec.SetupGen.Bootstrapper.DataStores;
+using Tornetec.SetupGen.Logging;
 
 namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
 {
     public class AutomationDesk
     {
+        /// <summary>
+        /// mode: "install" or "remove".
+        /// </summary>
         public static void ConfigureAutomationDesk(string mode)
         {
-            string key = @"SOFTWARE\torneTec\AutomationDesk\" + Globals.Properties.GetProperty("CLEANMAINPRODUCTCODE");
-            if ("install" == mode)
-            {
-                using (RegistryKey entry = Registry.LocalMachine.CreateSubKey(key))
-                {
-                    entry.SetValue("InstallDir", Globals.Properties.GetProperty("DSTARGETDIR"), RegistryValueKind.String);
-                }
-            }
-            else
-            {
-                Registry.LocalMachine.DeleteSubKeyTree(key, false);
-            }
+            Logger.Instance.LogInfoMessage("AutomationDesk configuration ({0}): AutomationDesk is not on this system, nothing to configure.", mode);
         }
     }
 }

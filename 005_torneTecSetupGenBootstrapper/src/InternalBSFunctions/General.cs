@@ -73,10 +73,18 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
             Globals.Properties.AddProperty("_BsConfigureInstallationSetInstance", exists ? "1" : "0");
         }
 
+        /// <summary>
+        /// Deletes the shortcut in the program menu folder menuFolder, and the folder when it is
+        /// empty then.
+        /// </summary>
         public void RemoveMaintenanceShortcut(string name, string menuFolder)
         {
-            string link = Path.Combine(Globals.Properties.GetProperty("ProgramMenuFolder") ?? string.Empty, menuFolder, name.EndsWith(".lnk", StringComparison.OrdinalIgnoreCase) ? name : name + ".lnk");
-            DeleteFile(link);
+            string folder = Path.Combine(Globals.Properties.GetProperty("ProgramMenuFolder") ?? string.Empty, menuFolder);
+            DeleteFile(Path.Combine(folder, name.EndsWith(".lnk", StringComparison.OrdinalIgnoreCase) ? name : name + ".lnk"));
+            if (Directory.Exists(folder) && Directory.GetFileSystemEntries(folder).Length == 0)
+            {
+                Directory.Delete(folder);
+            }
         }
 
         /// <summary>
@@ -126,7 +134,8 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
         /// packageStates: {package name, install state (VariablePattern.ReplaceFeatureInstallState)}.
         /// Mapping.xml names the installation set product of a package:
         /// &lt;Mapping&gt;&lt;Package Name="..." UniqueName="..." Archive="..." /&gt;&lt;/Mapping&gt;.
-        /// Installed (1, 2) and not installed (0, 3) packages mark their products so.
+        /// Installed (1, 2) and not installed (0, 3) packages mark their products so; a product
+        /// missing from the installation set fails the action.
         /// </summary>
         public void SetInstallationSet(string[][] packageStates, string mappingXmlPath)
         {
@@ -136,7 +145,11 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
             {
                 foreach (XElement package in MappedPackages(mapping, packageState[0]))
                 {
-                    isi.SetProductInstalledFlagISIxml(InstallationSetInstance.DefaultFile, (string)package.Attribute("UniqueName"), "1" == packageState[1] || "2" == packageState[1]);
+                    string uniqueName = (string)package.Attribute("UniqueName");
+                    if (!isi.SetProductInstalledFlagISIxml(InstallationSetInstance.DefaultFile, uniqueName, "1" == packageState[1] || "2" == packageState[1]))
+                    {
+                        throw new InvalidOperationException("Failed updating install flag for: " + uniqueName + "!");
+                    }
                 }
             }
         }

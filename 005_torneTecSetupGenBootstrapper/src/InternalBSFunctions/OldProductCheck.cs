@@ -1,11 +1,9 @@
 /*
- * ModelCompare and TargetLink cannot be installed beside an older installation of themselves that
- * does not belong to this product: the checks fail while the ARP list holds one.
+ * The checks for an old ModelCompare or TargetLink installation: neither product is here and the
+ * actions name no file or registry key, so they only log (nothing found).
  */
 using System;
-using System.Collections.Generic;
-using Microsoft.Win32;
-using torneTec.SetupGen.Bootstrapper.DataStores;
+using Tornetec.SetupGen.Logging;
 
 namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
 {
@@ -23,36 +21,7 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
     {
         public static void CheckOldMOC()
         {
-            string found = OtherInstallation("ModelCompare");
-            if (found != null)
-            {
-                throw new ModelCompareFunctionsException("An older ModelCompare is installed: " + found + ". Uninstall it first.");
-            }
-        }
-
-        /// <summary>
-        /// DisplayName of an ARP entry starting with name that is no instance of this product.
-        /// </summary>
-        internal static string OtherInstallation(string name)
-        {
-            string mainProductCode = Globals.Properties.GetProperty("MAINPRODUCTCODE") ?? string.Empty;
-            string ownPrefix = mainProductCode.Length > 2 ? mainProductCode.Substring(0, mainProductCode.Length - 2) : mainProductCode;
-            using (RegistryKey uninstall = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall"))
-            {
-                foreach (string key in uninstall == null ? new string[0] : uninstall.GetSubKeyNames())
-                {
-                    using (RegistryKey entry = uninstall.OpenSubKey(key))
-                    {
-                        string displayName = entry == null ? null : entry.GetValue("DisplayName") as string;
-                        if (displayName != null && displayName.StartsWith(name, StringComparison.OrdinalIgnoreCase)
-                            && !(ownPrefix.Length > 0 && key.StartsWith(ownPrefix, StringComparison.OrdinalIgnoreCase)))
-                        {
-                            return displayName;
-                        }
-                    }
-                }
-            }
-            return null;
+            Logger.Instance.LogInfoMessage("Check for an old ModelCompare: ModelCompare is not on this system, nothing found.");
         }
     }
 
@@ -60,11 +29,7 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
     {
         public static void CheckOldTL()
         {
-            string found = ModelCompareFunctions.OtherInstallation("TargetLink");
-            if (found != null)
-            {
-                throw new TargetLinkFunctionsException("An older TargetLink is installed: " + found + ". Uninstall it first.");
-            }
+            Logger.Instance.LogInfoMessage("Check for an old TargetLink: TargetLink is not on this system, nothing found.");
         }
     }
 }

@@ -1,8 +1,9 @@
 /*
- * Configuration of an RCP and HIL installation: its configuration work folder (DSTARGETDIR\Config),
- * the machine environment variables TORNETEC_ROOT / TORNETEC_ASM_ROOT (DSTARGETDIR), its Master
- * Setup registration (HKLM\SOFTWARE\torneTec\torneTec Master Setup\<release>\<MAINPRODUCTCODE>,
- * torneTecPath) and the active installation set.
+ * Configuration of an RCP and HIL installation: its configuration work folder (DSTARGETDIR\Config,
+ * which also holds Config\tornetec.vs and the license files), its Master Setup registration
+ * (HKLM\SOFTWARE\torneTec\torneTec Master Setup\<release>\<MAINPRODUCTCODE>, torneTecPath, read
+ * by Helpers.GetTornetecRoots) and the active installation set. SetEnvironment and
+ * SetASMEnvironment only log: the RCP and HIL software is not here and they name no file or key.
  */
 using System;
 using System.IO;
@@ -15,7 +16,6 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
 {
     public class RCPHIL
     {
-        internal const string EnvironmentKey = @"SYSTEM\CurrentControlSet\Control\Session Manager\Environment";
         internal const string MasterSetupKey = @"SOFTWARE\torneTec\torneTec Master Setup";
 
         private static string TargetDir
@@ -36,12 +36,12 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
 
         public void SetEnvironment()
         {
-            SetMachineEnvironment("TORNETEC_ROOT", TargetDir);
+            Logger.Instance.LogInfoMessage("RCPHIL environment: the RCP and HIL software is not on this system, nothing to configure.");
         }
 
         public void SetASMEnvironment()
         {
-            SetMachineEnvironment("TORNETEC_ASM_ROOT", TargetDir);
+            Logger.Instance.LogInfoMessage("RCPHIL ASM environment: the RCP and HIL software is not on this system, nothing to configure.");
         }
 
         public void MasterSetupReg(string programFolder, string release)
@@ -69,24 +69,14 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
         }
 
         /// <summary>
-        /// Removes the configuration work folder and the environment variables that point to this
-        /// installation.
+        /// Removes the configuration work folder as far as it is empty: license files stay (the
+        /// uninstall saves a target folder that still holds files).
         /// </summary>
         public void CleanUpUninstall()
         {
-            if (Directory.Exists(ConfigWorkDir))
+            if (!string.IsNullOrEmpty(TargetDir))
             {
-                Directory.Delete(ConfigWorkDir, true);
-            }
-            using (RegistryKey environment = Registry.LocalMachine.OpenSubKey(EnvironmentKey, true))
-            {
-                foreach (string name in new[] { "TORNETEC_ROOT", "TORNETEC_ASM_ROOT" })
-                {
-                    if (environment != null && TargetDir.Equals(environment.GetValue(name) as string, StringComparison.OrdinalIgnoreCase))
-                    {
-                        environment.DeleteValue(name, false);
-                    }
-                }
+                Filesystem.DeleteEmptyDirectoryRecursive(ConfigWorkDir);
             }
         }
 
@@ -97,20 +87,13 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
         {
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(InstallationSetHandler.InstallationInformationKey, true))
             {
-                if (key != null && TargetDir.Equals(key.GetValue("ActiveInstallationRoot") as string, StringComparison.OrdinalIgnoreCase))
+                string active = key == null ? null : key.GetValue("ActiveInstallationRoot") as string;
+                if (active != null && TargetDir != null
+                    && active.TrimEnd('\\', '/').Equals(TargetDir.TrimEnd('\\', '/'), StringComparison.OrdinalIgnoreCase))
                 {
                     key.DeleteValue("ActiveInstallationRoot", false);
                 }
             }
-        }
-
-        private static void SetMachineEnvironment(string name, string value)
-        {
-            using (RegistryKey environment = Registry.LocalMachine.CreateSubKey(EnvironmentKey))
-            {
-                environment.SetValue(name, value, RegistryValueKind.String);
-            }
-            Logger.Instance.LogInfoMessage("Machine environment: {0}={1}", name, value);
         }
     }
 }

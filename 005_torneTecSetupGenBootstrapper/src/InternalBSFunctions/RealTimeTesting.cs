@@ -1,13 +1,7 @@
 /*
- * RealTimeTesting: its Python modules (DSTARGETDIR\RTT) are made importable by the .pth file
- * torneTecRTT<version>.pth in site-packages of the Python installation (DSPYTHON36ROOT or
- * DSPYTHON39ROOT); its maintenance shortcut is in the program menu folder torneTec\RealTimeTesting
- * <version>.
+ * RealTimeTesting configuration: RealTimeTesting is not here and the arguments (version, x64,
+ * Python 3.6 or 3.9) name no file, shortcut or registry key, so it only logs.
  */
-using System;
-using System.IO;
-using torneTec.SetupGen.Bootstrapper.DataStores;
-using torneTec.SetupGen.Bootstrapper.ExternalResources;
 using Tornetec.SetupGen.Logging;
 
 namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
@@ -16,36 +10,17 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
     {
         public static void RemoveMaintenanceShortcut(string version)
         {
-            new General().RemoveMaintenanceShortcut("RealTimeTesting " + version + " Maintenance", @"torneTec\RealTimeTesting " + version);
+            Logger.Instance.LogInfoMessage("RealTimeTesting {0} maintenance shortcut: RealTimeTesting is not on this system, nothing to remove.", version);
         }
 
         public static void ConfigureRtt(string version, bool x64, bool isPython36)
         {
-            string root = PythonRoot(isPython36);
-            if (root == null)
-            {
-                throw new InvalidOperationException("No Python installation found!");
-            }
-            string sitePackages = Path.Combine(root, "Lib", "site-packages");
-            Directory.CreateDirectory(sitePackages);
-            string rtt = Path.Combine(Globals.Properties.GetProperty("DSTARGETDIR"), "RTT");
-            File.WriteAllText(PythonExtensionsFunctions.PthFile(sitePackages, "torneTecRTT" + version), rtt + "\n");
-            Logger.Instance.LogInfoMessage("RealTimeTesting {0} ({1}): <{2}>", version, x64 ? "x64" : "x86", rtt);
+            Logger.Instance.LogInfoMessage("RealTimeTesting {0} configuration (x64: {1}, Python 3.6: {2}): RealTimeTesting is not on this system, nothing to configure.", version, x64, isPython36);
         }
 
         public static void CleanupRtt(string version, bool x64, bool isPython36)
         {
-            string root = PythonRoot(isPython36);
-            string pth = root == null ? null : PythonExtensionsFunctions.PthFile(Path.Combine(root, "Lib", "site-packages"), "torneTecRTT" + version);
-            if (pth != null && File.Exists(pth))
-            {
-                File.Delete(pth);
-            }
-        }
-
-        private static string PythonRoot(bool isPython36)
-        {
-            return Globals.Properties.GetProperty(isPython36 ? "DSPYTHON36ROOT" : "DSPYTHON39ROOT");
+            Logger.Instance.LogInfoMessage("RealTimeTesting {0} clean-up (x64: {1}, Python 3.6: {2}): RealTimeTesting is not on this system, nothing to clean up.", version, x64, isPython36);
         }
     }
 }

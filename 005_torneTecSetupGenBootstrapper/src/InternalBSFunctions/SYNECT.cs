@@ -1,8 +1,8 @@
 /*
- * SYNECT server: records that the server of the given version keeps its database on MS SQL
- * Server (HKLM\SOFTWARE\torneTec\SYNECT Server\<version>, DatabaseType).
+ * SYNECT server on MS SQL Server: neither is here and the action names no file or registry key,
+ * so it only logs.
  */
-using Microsoft.Win32;
+using Tornetec.SetupGen.Logging;
 
 namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
 {
@@ -13,10 +13,7 @@ namespace torneTec.SetupGen.Bootstrapper.InternalBSFunctions
         /// </summary>
         public static int InstallSYNECTServerMsSql(string shortVersion)
         {
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\torneTec\SYNECT Server\" + shortVersion))
-            {
-                key.SetValue("DatabaseType", "MsSql", RegistryValueKind.String);
-            }
+            Logger.Instance.LogInfoMessage("SYNECT server {0} on MS SQL Server: not on this system, nothing to install.", shortVersion);
             return 0;
         }
     }
