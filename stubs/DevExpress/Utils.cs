@@ -28,7 +28,6 @@ namespace DevExpress.Utils
     {
         public bool UseBackColor { get; set; }
         public bool UseForeColor { get; set; }
-        public bool UseFont { get; set; }
         public bool UseTextOptions { get; set; }
     }
 
@@ -162,11 +161,7 @@ namespace DevExpress.LookAndFeel
 {
     public enum LookAndFeelStyle
     {
-        Flat,
-        UltraFlat,
-        Style3D,
-        Office2003,
-        Skin
+        Flat
     }
 
     /// <summary>Look-and-feel settings; the stand-in draws one plain flat style.</summary>

@@ -34,8 +34,6 @@ namespace Bootstrapper.Tests
 
         public static void Init() { }
 
-        public static string Path_(string name) { return Path.Combine(Root, name); }
-
         private static void Set(string variable, string folder)
         {
             Directory.CreateDirectory(Path.Combine(Root, folder));

@@ -2,7 +2,6 @@
  * A parent-to-child link between two packages: the child is required (installed with its parent)
  * or optional (selectable below it).
  */
-using System;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
 
@@ -20,15 +19,5 @@ namespace torneTec.SetupGen.PackageDB
 
         [DataMember(Order = 2)]
         public bool IsOptional { get; set; }
-
-        /// <summary>
-        /// The child's GUID, for the XML form of the tree (which holds no object references).
-        /// </summary>
-        [XmlAttribute("Destination")]
-        public Guid DestinationGuid
-        {
-            get { return DestinationPackage != null ? DestinationPackage.GUID : Guid.Empty; }
-            set { }
-        }
     }
 }
