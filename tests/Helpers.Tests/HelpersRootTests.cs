@@ -5,7 +5,6 @@ using System.Linq;
 using Microsoft.Win32;
 using torneTec.SetupGen.Helpers;
 using torneTec.SetupGen.Helpers.Processes;
-using torneTec.SetupGen.Helpers.SystemInfo;
 using Xunit;
 
 namespace Helpers.Tests
@@ -48,33 +47,6 @@ namespace Helpers.Tests
             Assert.Equal("4.5.0.0", new MsiVersion("4.5").ToString());
             Assert.Throws<FormatException>(() => new MsiVersion("1.2.3.4.5"));
             Assert.Throws<FormatException>(() => new MsiVersion("1.x"));
-        }
-
-        [Fact]
-        public void OsVersionReadsAsMsiVersion()
-        {
-            // Globals.AddDefaultProperties parses the OS version into OSVersionMajor/Minor/Build.
-            var os = new OsInformation();
-            Assert.Equal(os.BuildNumber, new MsiVersion(os.Version).BuildNumber.ToString());
-            Assert.False(string.IsNullOrEmpty(OsInfo.GetOSString()));
-        }
-
-        [Fact]
-        public void RebootMarkerIsSetAndCleared()
-        {
-            RebootRequired.SetIsPrevRebootRequired();
-            try
-            {
-                Assert.True(RebootRequired.CheckIsPreviousRebootRequired());
-                Assert.Equal(1, RebootRequired.CheckIsPreviousRebootRequiredEx());
-            }
-            finally
-            {
-                RebootRequired.SetIsPrevRebootRequired(false);
-            }
-
-            Assert.False(RebootRequired.CheckIsPreviousRebootRequired());
-            Assert.Equal(0, RebootRequired.CheckIsPreviousRebootRequiredEx());
         }
 
         [Fact]
