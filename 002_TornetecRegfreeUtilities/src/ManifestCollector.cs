@@ -356,12 +356,12 @@ namespace Tornetec.Regfree.Utilities
 
                     mainAssembly.AddManifestDependency(assembly);
 
-                    string relativeManifestError;
+                    string newRelativePath;
 
-                    var external = assembly.CheckWriteRelativeManifest(Path.GetDirectoryName(mainAssembly.FileName), ManifestMerge, out relativeManifestError);
+                    var external = assembly.CheckWriteRelativeManifest(Path.GetDirectoryName(mainAssembly.FileName), ManifestMerge, out newRelativePath);
 
                     if (external == null)
-                        ReportError(Properties.Resources.ErrorCreatingManifest, assembly.FileName, relativeManifestError);
+                        ReportError(Properties.Resources.ErrorCreatingManifest, assembly.FileName, newRelativePath);
 
                     if (!string.IsNullOrEmpty(external))
                     {
