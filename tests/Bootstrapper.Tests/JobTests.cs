@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.IO.Pipes;
@@ -89,6 +90,20 @@ namespace Bootstrapper.Tests
             Assert.Contains("ProductName\ttorneTec " + child.Name, Sandbox.StandIn("products.txt"));
             // The child's target folder comes from its SetupInfo.xml (DefaultTargetBaseDir\DefaultTargetDir).
             Assert.True(File.Exists(Path.Combine(child.Dir, "target", child.Name, "Readme.txt")));
+        }
+
+        [Fact]
+        public void J7_ExternalActionOutputSetsAPropertyALaterActionUses()
+        {
+            Media media = Sandbox.MakeMedia("Greet|[_BsInstall]|0|greet.sh|[DSTARGETDIR]|||1|0|20|0\n"
+                                            + "ColorDir|[_BsInstall]|0|General|CreateFolder;-folder [DSTARGETDIR]/[WIDGET_COLOR]|||1|1|120|1");
+            string script = Path.Combine(media.MediaPath, "greet.sh");
+            File.WriteAllText(script, "#!/bin/sh\necho 'SetProperty WIDGET_COLOR = \"teal\"'\n");
+            Process.Start("chmod", "+x \"" + script + "\"").WaitForExit();
+            string log = media.Install("--searchpath=" + media.MediaPath);
+
+            Sandbox.AssertReturn(0, log);
+            Assert.True(Directory.Exists(Path.Combine(media.Dir, "target", media.Name, "teal")));
         }
 
         [Fact]

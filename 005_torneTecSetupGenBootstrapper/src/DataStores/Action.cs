@@ -223,9 +223,9 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores {
           Logger.Instance.LogTraceMessage("WaitForExit returned {0}: {1}.", finished, finished ? "the command exited normally" : "the command did not finish yet");
           if (finished) {
             Logger.Instance.LogTraceMessage("Final WaitForExit ...");
-            // Once exit has been seen, a further wait of up to 300000 ms (five minutes) runs
-            // before ExitCode is read.
-            process.WaitForExit(300000);
+            // Once exit has been seen, the wait without a time-out also waits until the redirected
+            // output and error streams have been read to their end, before ExitCode is read.
+            process.WaitForExit();
             exitCode = process.ExitCode;
             break;
           } else if (process.HasExited) {
