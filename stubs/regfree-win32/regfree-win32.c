@@ -9,8 +9,13 @@
  * - Resources (LoadLibraryEx as data file, Enum/Find/Sizeof/Load/LockResource, FreeLibrary): reads
  *   the PE file and walks its resource directory, as Windows does for a data-file module. Names
  *   and types given as strings are UTF-16, as with the W functions.
- * - Writing resources (BeginUpdateResource, UpdateResource, EndUpdateResource): not done here;
- *   they fail with ERROR_CALL_NOT_IMPLEMENTED, which the callers report as a write error.
+ * - Writing resources (BeginUpdateResource, UpdateResource, EndUpdateResource): an update holds
+ *   the file's resources (none with deleteExisting), adds, replaces or deletes (null data) one per
+ *   call, and on commit writes the whole tree back into the file in place: the resource section
+ *   grows when it is the last one; otherwise (e.g. .reloc follows it) the tree goes to a new last
+ *   section ".rsrc", or, without room for one more section header (a C# compiler's exe), the
+ *   relocation section moves behind the grown resource section. The data directories, SizeOfImage
+ *   and SizeOfInitializedData follow; the checksum is set to 0. String names are stored upper-cased.
  * - PathRelativePathTo: relative path between two absolute paths, with '/' as separator.
  * - StrongNameSignatureVerificationEx: true when the managed image is marked strong-name signed
  *   and carries a filled-in signature blob; the RSA signature itself is not checked.
@@ -523,22 +528,309 @@ void *LockResource(void *data)
     return data;
 }
 
-void *BeginUpdateResource(const char *file, int delete_existing)
+/* ---------------------------------------------------------------- resource updates */
+
+struct res_entry { void *type, *name; uint16_t lang; uint32_t size; uint8_t *data; };
+struct update { struct module *m; char *path; struct res_entry *e; unsigned count, cap; };
+
+static void wr16(uint8_t *p, uint32_t v) { p[0] = (uint8_t)v; p[1] = (uint8_t)(v >> 8); }
+static void wr32(uint8_t *p, uint32_t v) { wr16(p, v); wr16(p + 2, v >> 16); }
+static uint32_t align_up(uint32_t v, uint32_t a) { return (v + a - 1) & ~(a - 1); }
+
+/* Orders keys as a resource directory does: names (upper-cased) before ids, ids ascending. */
+static int key_cmp(const void *a, const void *b)
 {
-    errno = ERROR_CALL_NOT_IMPLEMENTED;
-    return NULL;
+    int ia = is_int_resource(a), ib = is_int_resource(b);
+    if (ia != ib) return ia - ib;
+    if (ia) return (uintptr_t)a < (uintptr_t)b ? -1 : (uintptr_t)a > (uintptr_t)b;
+    const WCHAR *s = a, *t = b;
+    while (*s && upcase(*s) == upcase(*t)) s++, t++;
+    return upcase(*s) - upcase(*t);
+}
+
+static int entry_cmp(const void *a, const void *b)
+{
+    const struct res_entry *x = a, *y = b;
+    int c = key_cmp(x->type, y->type);
+    if (!c) c = key_cmp(x->name, y->name);
+    return c ? c : x->lang - y->lang;
+}
+
+/* An integer id as it is, or an upper-cased copy of a UTF-16 name (NULL when out of memory). */
+static void *copy_key(const void *key)
+{
+    if (is_int_resource(key)) return (void *)key;
+    const WCHAR *k = key;
+    size_t n = 0;
+    while (k[n]) n++;
+    WCHAR *s = malloc((n + 1) * sizeof(WCHAR));
+    for (size_t i = 0; s && i <= n; i++) s[i] = upcase(k[i]);
+    return s;
+}
+
+static void free_entry(struct res_entry *e)
+{
+    if (!is_int_resource(e->type)) free(e->type);
+    if (!is_int_resource(e->name)) free(e->name);
+    free(e->data);
+}
+
+static void free_update(struct update *u)
+{
+    for (unsigned i = 0; i < u->count; i++) free_entry(&u->e[i]);
+    free(u->e);
+    free(u->path);
+    if (u->m) FreeLibrary(u->m);
+    free(u);
 }
 
 int UpdateResource(void *update, const void *type, const void *name, uint16_t language, const void *data, uint32_t size)
 {
-    errno = ERROR_CALL_NOT_IMPLEMENTED;
-    return 0;
+    struct update *u = update;
+    if (!u || !type || !name) { errno = ERROR_INVALID_PARAMETER; return 0; }
+    unsigned i = 0;
+    while (i < u->count && (key_cmp(u->e[i].type, type) || key_cmp(u->e[i].name, name) || u->e[i].lang != language)) i++;
+    if (!data)
+    {
+        if (i < u->count) { free_entry(&u->e[i]); u->e[i] = u->e[--u->count]; }
+        return 1;
+    }
+    if (i == u->count && u->count == u->cap)
+    {
+        struct res_entry *grown = realloc(u->e, (u->cap * 2 + 8) * sizeof *grown);
+        if (!grown) { errno = ERROR_NOT_ENOUGH_MEMORY; return 0; }
+        u->e = grown;
+        u->cap = u->cap * 2 + 8;
+    }
+    struct res_entry *e = &u->e[i];
+    uint8_t *copy = malloc(size ? size : 1);
+    if (copy && i == u->count)
+    {
+        *e = (struct res_entry){ copy_key(type), copy_key(name), language, 0, NULL };
+        if (e->type && e->name) u->count++;
+        else { free_entry(e); free(copy); copy = NULL; }
+    }
+    if (!copy) { errno = ERROR_NOT_ENOUGH_MEMORY; return 0; }
+    free(e->data);
+    memcpy(copy, data, size);
+    e->data = copy;
+    e->size = size;
+    return 1;
+}
+
+/* Takes every resource of the file into the update. */
+static int read_tree(struct update *u)
+{
+    struct module *m = u->m;
+    unsigned nt, nn = 0, nl = 0;
+    const uint8_t *t = dir_entries(m, 0, &nt);
+    for (unsigned i = 0; i < nt; i++, t += 8)
+    {
+        const uint8_t *n = rd32(t + 4) & 0x80000000 ? dir_entries(m, rd32(t + 4) & 0x7FFFFFFF, &nn) : NULL;
+        for (unsigned j = 0; n && j < nn; j++, n += 8)
+        {
+            const uint8_t *l = rd32(n + 4) & 0x80000000 ? dir_entries(m, rd32(n + 4) & 0x7FFFFFFF, &nl) : NULL;
+            for (unsigned k = 0; l && k < nl; k++, l += 8)
+            {
+                WCHAR *ts, *ns;
+                const void *type = name_arg(m, t, &ts), *name = name_arg(m, n, &ns);
+                uint8_t *entry = m->img.data + m->rsrc + (rd32(l + 4) & 0x7FFFFFFF);
+                errno = ERROR_BAD_EXE_FORMAT;
+                void *data = type && name && !(rd32(l + 4) & 0x80000000) ? LoadResource(m, entry) : NULL;
+                int ok = data && UpdateResource(u, type, name, (uint16_t)rd32(l), data, (uint32_t)SizeofResource(m, entry));
+                free(ts);
+                free(ns);
+                if (!ok) return 0;
+            }
+        }
+    }
+    return 1;
+}
+
+void *BeginUpdateResource(const char *file, int delete_existing)
+{
+    struct update *u = calloc(1, sizeof *u);
+    if (!u || !(u->path = strdup(file))) errno = ERROR_NOT_ENOUGH_MEMORY;
+    else if ((u->m = LoadLibraryEx(file, NULL, LOAD_LIBRARY_AS_DATAFILE)) && (delete_existing || read_tree(u))) return u;
+    int e = errno;
+    if (u) free_update(u);
+    errno = e;
+    return NULL;
+}
+
+/* Cursors into a resource tree being written (offsets of the next directory table, name, data
+ * entry and data) and the tree's RVA; with p NULL it only measures. */
+struct layout { uint8_t *p; uint32_t dir, str, ent, dat, rva; };
+
+static const void *level_key(const struct res_entry *e, int level) { return level ? e->name : e->type; }
+
+/* Writes the directory of the sorted entries [lo, hi) at level 0 (types), 1 (names) or 2
+ * (languages), and those below it; returns its offset. */
+static uint32_t write_dir(struct layout *o, const struct res_entry *e, unsigned lo, unsigned hi, int level)
+{
+    unsigned groups = 0, named = 0;
+    for (unsigned i = lo; i < hi; i++)
+    {
+        if (level < 2 && i > lo && !key_cmp(level_key(&e[i - 1], level), level_key(&e[i], level))) continue;
+        groups++;
+        named += level < 2 && !is_int_resource(level_key(&e[i], level));
+    }
+    uint32_t at = o->dir;
+    o->dir += 16 + 8 * groups;
+    if (o->p) { wr16(o->p + at + 12, named); wr16(o->p + at + 14, groups - named); }
+    for (unsigned i = lo, g = 0; i < hi; g++)
+    {
+        uint8_t *entry = o->p ? o->p + at + 16 + 8 * g : NULL;
+        unsigned j = i + 1;
+        if (level == 2)
+        {
+            if (o->p)
+            {
+                wr32(entry, e[i].lang);
+                wr32(entry + 4, o->ent);
+                wr32(o->p + o->ent, o->rva + o->dat);
+                wr32(o->p + o->ent + 4, e[i].size);
+                memcpy(o->p + o->dat, e[i].data, e[i].size);
+            }
+            o->ent += 16;
+            o->dat += align_up(e[i].size, 8);
+        }
+        else
+        {
+            const WCHAR *key = level_key(&e[i], level);
+            while (j < hi && !key_cmp(key, level_key(&e[j], level))) j++;
+            uint32_t id = (uint32_t)(uintptr_t)key;
+            if (!is_int_resource(key))
+            {
+                unsigned n = 0;
+                while (key[n]) n++;
+                id = 0x80000000 | o->str;
+                for (unsigned k = 0; o->p && k <= n; k++) wr16(o->p + o->str + 2 * k, k ? key[k - 1] : n);
+                o->str += 2 + 2 * n;
+            }
+            uint32_t sub = write_dir(o, e, i, j, level + 1);
+            if (o->p) { wr32(entry, id); wr32(entry + 4, 0x80000000 | sub); }
+        }
+        i = j;
+    }
+    return at;
+}
+
+static int write_file(const char *path, const uint8_t *data, size_t size)
+{
+    int fd = open(path, O_WRONLY);
+    size_t done = 0;
+    while (fd >= 0 && done < size)
+    {
+        ssize_t w = write(fd, data + done, size - done);
+        if (w <= 0) break;
+        done += (size_t)w;
+    }
+    int ok = fd >= 0 && done == size && ftruncate(fd, (off_t)size) == 0;
+    int e = win32_error(errno);
+    if (fd >= 0 && close(fd) != 0) ok = 0;
+    if (!ok) errno = e;
+    return ok;
+}
+
+/* Writes the update's resource tree into its file: into the resource section when that is the
+ * last one and holds the tree from its start, else into a new last section. Without room for one
+ * more section header, a relocation section that is the last one moves behind the grown resource
+ * section (nothing but its data directory points into it). */
+static int write_resources(struct update *u)
+{
+    struct image *img = &u->m->img;
+    uint8_t *d = img->data, *dirs = d + (img->dirs - img->data);
+    uint32_t opt = rd32(d + 60) + 24, table = (uint32_t)(img->sections - img->data), count = img->section_count;
+    uint32_t salign = rd32(d + opt + 32), falign = rd32(d + opt + 36), headers = rd32(d + opt + 60);
+    if (img->dir_count < 3 || !salign || (salign & (salign - 1)) || !falign || (falign & (falign - 1))) { errno = ERROR_BAD_EXE_FORMAT; return 0; }
+
+    /* the resource section s, the relocation section r, and the ends of the others */
+    uint32_t end_va, end_raw, first_raw = headers, reloc_rva = img->dir_count > 5 ? rd32(dirs + 40) : 0;
+    int s = -1, r = -1, last, skip = -1;
+    for (int pass = 0; pass < 2; pass++)
+    {
+        end_va = end_raw = headers;
+        last = -1;
+        for (unsigned i = 0; i < count; i++)
+        {
+            const uint8_t *h = d + table + i * 40;
+            uint32_t va = rd32(h + 12), raw = rd32(h + 20), raw_size = rd32(h + 16), vsize = rd32(h + 8) ? rd32(h + 8) : raw_size;
+            if (va && va == rd32(dirs + 16)) s = (int)i;
+            if (va && va == reloc_rva) r = (int)i;
+            if ((int)i == skip) continue;
+            if (va + vsize >= end_va) { end_va = va + vsize; last = (int)i; }
+            if (raw_size && raw + raw_size > end_raw) end_raw = raw + raw_size;
+            if (raw_size && raw < first_raw) first_raw = raw;
+        }
+        if (table + (count + 1) * 40 <= first_raw || r < 0 || last != r) break;
+        skip = r;
+    }
+    uint8_t *sh = d + table + (s >= 0 ? (uint32_t)s : count) * 40, *rh = d + table + (uint32_t)(skip >= 0 ? skip : 0) * 40;
+    int in_place = s >= 0 && s == last && rd32(sh + 20) + rd32(sh + 16) == end_raw;
+    if (!in_place && table + (count + 1) * 40 > first_raw) { errno = ERROR_BAD_EXE_FORMAT; return 0; }
+    if (!in_place) sh = d + table + count * 40;
+    uint32_t va = in_place ? rd32(sh + 12) : align_up(end_va, salign), raw = in_place ? rd32(sh + 20) : align_up(end_raw, falign);
+
+    qsort(u->e, u->count, sizeof *u->e, entry_cmp);
+    struct layout o = { NULL, 0, 0, 0, 0, 0 };
+    write_dir(&o, u->e, 0, u->count, 0);
+    uint32_t ent = align_up(o.dir + o.str, 8), size = ent + o.ent + o.dat, raw_size = align_up(size, falign);
+    /* the tree, then the relocation section when it moves */
+    uint32_t moved = skip >= 0 ? rd32(rh + 16) : 0, image_end = va + size;
+    uint8_t *tail = calloc(1, raw_size + moved);
+    if (!tail) { errno = ERROR_NOT_ENOUGH_MEMORY; return 0; }
+    o = (struct layout){ tail, 0, o.dir, ent, ent + o.ent, va };
+    write_dir(&o, u->e, 0, u->count, 0);
+    if (skip >= 0)
+    {
+        memcpy(tail + raw_size, d + rd32(rh + 20), moved);
+        uint32_t r_va = align_up(va + size, salign);
+        image_end = r_va + (rd32(rh + 8) ? rd32(rh + 8) : moved);
+        wr32(rh + 12, r_va);
+        wr32(rh + 20, raw + raw_size);
+        wr32(dirs + 40, r_va);
+    }
+
+    uint32_t old_raw_size = in_place ? rd32(sh + 16) : 0;
+    if (!in_place)
+    {
+        memset(sh, 0, 40);
+        memcpy(sh, ".rsrc", 5);
+        wr32(sh + 12, va);
+        wr32(sh + 20, raw);
+        wr32(sh + 36, 0x40000040);
+        wr16(d + rd32(d + 60) + 6, count + 1);
+    }
+    wr32(sh + 8, size);
+    wr32(sh + 16, raw_size);
+    wr32(dirs + 16, va);
+    wr32(dirs + 20, size);
+    wr32(d + opt + 8, rd32(d + opt + 8) - old_raw_size + raw_size);
+    wr32(d + opt + 56, align_up(image_end, salign));
+    wr32(d + opt + 64, 0);
+
+    size_t file_size = (size_t)raw + raw_size + moved;
+    if (file_size > img->size)
+    {
+        uint8_t *grown = realloc(d, file_size);
+        if (!grown) { free(tail); errno = ERROR_NOT_ENOUGH_MEMORY; return 0; }
+        memset(grown + img->size, 0, file_size - img->size);
+        img->data = d = grown;
+    }
+    memcpy(d + raw, tail, raw_size + moved);
+    free(tail);
+    return write_file(u->path, d, file_size);
 }
 
 int EndUpdateResource(void *update, int discard)
 {
-    errno = ERROR_CALL_NOT_IMPLEMENTED;
-    return 0;
+    if (!update) { errno = ERROR_INVALID_HANDLE; return 0; }
+    int ok = discard || write_resources(update);
+    int e = errno;
+    free_update(update);
+    errno = e;
+    return ok;
 }
 
 /* ---------------------------------------------------------------- shlwapi */

@@ -8,7 +8,8 @@ namespace RegfreeUtilities.Tests
 {
     /// <summary>
     /// Assembles small PE images for the tests: headers, a code section, optionally a managed
-    /// (CLI) header in a section of its own, and a resource section with the given resources.
+    /// (CLI) header in a section of its own, a resource section with the given resources, and a
+    /// relocation section.
     /// </summary>
     internal class PeImage
     {
@@ -64,6 +65,9 @@ namespace RegfreeUtilities.Tests
             uint rsrcRva = 0x3000;
             var rsrc = this.BuildResources(rsrcRva);
             sections.Add(Tuple.Create(".rsrc", rsrcRva, rsrc, (uint)rsrc.Length));
+            // as in a C# compiler's exe, .reloc follows .rsrc
+            uint relocRva = (rsrcRva + (uint)rsrc.Length + 0xFFF) & ~0xFFFu;
+            sections.Add(Tuple.Create(".reloc", relocRva, new byte[12], 12u));
 
             var image = new MemoryStream();
             var w = new BinaryWriter(image);
@@ -85,12 +89,17 @@ namespace RegfreeUtilities.Tests
             w.Write((ushort)(pe64 ? 0x20b : 0x10b));
             w.Write(new byte[2]);
             w.Write(0x200u); // SizeOfCode
-            w.Write(new byte[pe64 ? 100 : 84]);
+            w.Write(new byte[24]);
+            w.Write(0x1000u); // SectionAlignment
+            w.Write(0x200u); // FileAlignment
+            w.Write(new byte[20]);
+            w.Write(0x200u); // SizeOfHeaders
+            w.Write(new byte[pe64 ? 44 : 28]);
             w.Write(16u);
             for (int i = 0; i < 16; i++)
             {
-                uint rva = i == 2 ? rsrcRva : i == 14 && this.ClrFlags.HasValue ? this.ClrDirectoryRva ?? clrRva : 0;
-                uint size = i == 2 ? (uint)rsrc.Length : i == 14 && this.ClrFlags.HasValue ? 72u : 0;
+                uint rva = i == 2 ? rsrcRva : i == 5 ? relocRva : i == 14 && this.ClrFlags.HasValue ? this.ClrDirectoryRva ?? clrRva : 0;
+                uint size = i == 2 ? (uint)rsrc.Length : i == 5 ? 12u : i == 14 && this.ClrFlags.HasValue ? 72u : 0;
                 w.Write(rva);
                 w.Write(size);
             }

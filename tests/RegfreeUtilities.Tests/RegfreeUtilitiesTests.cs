@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.MemoryMappedFiles;
 using System.Linq;
+using System.Text;
 using System.Xml;
 using Microsoft.Manifest;
 using Tornetec.Regfree.Utilities;
@@ -312,11 +313,16 @@ namespace RegfreeUtilities.Tests
             Assert.False(new DllAssemblyManifest(new FileInfo(file)).IsManaged);
         }
 
-        [Fact]
-        public void WriteExportsTheManifestAndReportsThatTheResourceCannotBeWritten()
+        // with room for a section header the first write adds a section after .reloc and the later
+        // ones grow it; a 64-bit managed image has none (as a C# compiler's exe): .reloc moves behind .rsrc
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void WriteStoresTheManifestInTheExeAndKeepsItsOtherResources(bool noRoomForASection)
         {
             var dir = NewFolder();
-            var app = new PeImage().Manifest(Manifest(Identity("App") + TrustInfo), 1).Write(Path.Combine(dir, "App.exe"));
+            var image = noRoomForASection ? new PeImage { Machine = PeImage.Amd64, ClrFlags = 1 } : new PeImage();
+            var app = image.Manifest(Manifest(Identity("App") + TrustInfo), 1).Resource("TEXT", 7, "kept").Write(Path.Combine(dir, "App.exe"));
             var com1 = new PeImage().Manifest(Manifest(Identity("Com1") + ComFile("Com1.dll", Clsid1)), 2).Write(Path.Combine(dir, "Com1.dll"));
             var main = new MainManifestAssembly(new FileInfo(app)) { ManifestMerge = false };
             main.AddManifestDependency(new DllAssemblyManifest(new FileInfo(com1)));
@@ -325,9 +331,14 @@ namespace RegfreeUtilities.Tests
             Assert.True(main.ExportManifest(Path.Combine(dir, "export.manifest"), ManifestCreationType.None, out error));
             Assert.Equal(new[] { "Com1" }, DependencyNames(AssemblyConverter.FromFile(Path.Combine(dir, "export.manifest"))));
 
-            // the stand-in cannot update resources: the write ends in the code's own error report
-            Assert.False(main.WriteManifest(out error));
-            Assert.StartsWith("Error writing the manifest resource: ", error);
+            Assert.True(main.WriteManifest(out error), error);
+            var written = new MainManifestAssembly(new FileInfo(app));
+            Assert.Equal(new[] { "Com1" }, DependencyNames(written.Manifest));
+            // the backup of the original manifest (a named type) and the image's own resource stay readable
+            Assert.Null(written.OriginalManifest.dependency);
+            var read = typeof(MainManifestAssembly).Assembly.GetType("Tornetec.Regfree.Utilities.ResourceSerializer")
+                .GetMethod("ReadResource", new[] { typeof(string), typeof(uint), typeof(string) });
+            Assert.Equal("kept", Encoding.UTF8.GetString((byte[])read.Invoke(null, new object[] { app, 7u, "TEXT" })));
         }
     }
 }
