@@ -392,19 +392,24 @@ static int is_int_resource(const void *p) { return ((uintptr_t)p >> 16) == 0; }
 
 static WCHAR upcase(WCHAR c) { return c < 0x80 ? (WCHAR)toupper(c) : c; }
 
+/* Orders keys as a resource directory does: names (upper-cased) before ids, ids ascending. */
+static int key_cmp(const void *a, const void *b)
+{
+    int ia = is_int_resource(a), ib = is_int_resource(b);
+    if (ia != ib) return ia - ib;
+    if (ia) return (uintptr_t)a < (uintptr_t)b ? -1 : (uintptr_t)a > (uintptr_t)b;
+    const WCHAR *s = a, *t = b;
+    while (*s && upcase(*s) == upcase(*t)) s++, t++;
+    return upcase(*s) - upcase(*t);
+}
+
 static int entry_matches(const struct module *m, const uint8_t *entry, const void *key)
 {
     uint32_t name = rd32(entry);
     if (is_int_resource(key)) return !(name & 0x80000000) && name == (uintptr_t)key;
     if (!(name & 0x80000000)) return 0;
     WCHAR *s = entry_name(m, entry);
-    const WCHAR *k = key;
-    int same = s != NULL;
-    for (unsigned i = 0; same; i++)
-    {
-        if (upcase(s[i]) != upcase(k[i])) same = 0;
-        else if (!s[i]) break;
-    }
+    int same = s && !key_cmp(s, key);
     free(s);
     return same;
 }
@@ -536,17 +541,6 @@ struct update { struct module *m; char *path; struct res_entry *e; unsigned coun
 static void wr16(uint8_t *p, uint32_t v) { p[0] = (uint8_t)v; p[1] = (uint8_t)(v >> 8); }
 static void wr32(uint8_t *p, uint32_t v) { wr16(p, v); wr16(p + 2, v >> 16); }
 static uint32_t align_up(uint32_t v, uint32_t a) { return (v + a - 1) & ~(a - 1); }
-
-/* Orders keys as a resource directory does: names (upper-cased) before ids, ids ascending. */
-static int key_cmp(const void *a, const void *b)
-{
-    int ia = is_int_resource(a), ib = is_int_resource(b);
-    if (ia != ib) return ia - ib;
-    if (ia) return (uintptr_t)a < (uintptr_t)b ? -1 : (uintptr_t)a > (uintptr_t)b;
-    const WCHAR *s = a, *t = b;
-    while (*s && upcase(*s) == upcase(*t)) s++, t++;
-    return upcase(*s) - upcase(*t);
-}
 
 static int entry_cmp(const void *a, const void *b)
 {
