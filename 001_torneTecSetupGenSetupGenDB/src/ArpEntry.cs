@@ -213,7 +213,7 @@ namespace torneTec.SetupGen.SetupGenDB
             // difference. A null argument gives a null comp, so comp?.X yields null, and a
             // property that is not null then compares unequal. With the default empty strings, a
             // null argument therefore returns false at the Comments check.
-            ArpEntry comp = (ArpEntry)obj;
+            ArpEntry comp = obj as ArpEntry;
             if (this.Comments != comp?.Comments)
                 return false;
             if (this.Contact != comp?.Contact)
@@ -266,7 +266,7 @@ namespace torneTec.SetupGen.SetupGenDB
         /// <returns></returns>
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return (DisplayName ?? string.Empty).GetHashCode() ^ (ProductId ?? string.Empty).GetHashCode() ^ EstimatedSize.GetHashCode();
         }
 
         #endregion
