@@ -141,11 +141,24 @@ namespace torneTec.SetupGen.SetupGenDB
       return ((IBSAction)this).ToString();
     }
 
-    /* nothing to do because we use the default implementation of the base type */
+    /* hashes the same fields that Equals compares */
     public override int GetHashCode()
     {
-      // Hashing is per instance, so equal actions may hash differently.
-      return base.GetHashCode();
+      unchecked
+      {
+        int hash = 17;
+        hash = (hash * 31) + (this.Executable?.GetHashCode() ?? 0);
+        hash = (hash * 31) + this.ExecutePostMsiInstall.GetHashCode();
+        hash = (hash * 31) + (this.FalseActionArguments?.GetHashCode() ?? 0);
+        hash = (hash * 31) + this.IsUI.GetHashCode();
+        hash = (hash * 31) + this.IsVital.GetHashCode();
+        hash = (hash * 31) + (this.Name?.GetHashCode() ?? 0);
+        hash = (hash * 31) + (this.QueryValue?.GetHashCode() ?? 0);
+        hash = (hash * 31) + this.SequenceNumber.GetHashCode();
+        hash = (hash * 31) + (this.TrueActionArguments?.GetHashCode() ?? 0);
+        hash = (hash * 31) + (this.UiErrorMessage?.GetHashCode() ?? 0);
+        return hash;
+      }
     }
 
     #endregion
