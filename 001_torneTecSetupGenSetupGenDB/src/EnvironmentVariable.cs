@@ -113,12 +113,23 @@ namespace torneTec.SetupGen.SetupGenDB
 
     #endregion
 
-    /* nothing to do because we use the default implementation of the base type */
+    /* hashes the same values that Equals compares */
     public override int GetHashCode()
     {
-      // Hashing is per instance, so two records that Equals treats as equal can still hash
-      // differently in a dictionary or set.
-      return base.GetHashCode();
+      // Built from the values Equals compares, so records that Equals treats as equal hash
+      // alike in a dictionary or set.
+      unchecked
+      {
+        var hash = 17;
+        hash = (hash * 31) + (this.Name?.GetHashCode() ?? 0);
+        hash = (hash * 31) + (this.EnvName?.GetHashCode() ?? 0);
+        hash = (hash * 31) + (this.Value?.GetHashCode() ?? 0);
+        hash = (hash * 31) + (this.Separator?.GetHashCode() ?? 0);
+        hash = (hash * 31) + this.Permanent.GetHashCode();
+        hash = (hash * 31) + this.System.GetHashCode();
+        hash = (hash * 31) + this.Part.ToString().GetHashCode();
+        return hash;
+      }
     }
 
     #region Explicit Interface Properties
