@@ -120,8 +120,20 @@ namespace torneTec.SetupGen.SetupGenDB
 
     public override int GetHashCode()
     {
-      // Hashing is per instance, so equal records may hash differently.
-      return base.GetHashCode();
+      // Hashing uses the same values Equals compares, so equal records hash alike.
+      unchecked
+      {
+        var hash = 17;
+        hash = (hash * 31) + (this.BrFileInfoName?.GetHashCode() ?? 0);
+        hash = (hash * 31) + (this.BrSequencePhase?.GetHashCode() ?? 0);
+        hash = (hash * 31) + (this.Description?.GetHashCode() ?? 0);
+        hash = (hash * 31) + (this.InstallArguments?.GetHashCode() ?? 0);
+        hash = (hash * 31) + (this.InstallExecutableProperty?.GetHashCode() ?? 0);
+        hash = (hash * 31) + this.SuppressExecUi.GetHashCode();
+        hash = (hash * 31) + (this.UninstallArguments?.GetHashCode() ?? 0);
+        hash = (hash * 31) + (this.UninstallExecutableProperty?.GetHashCode() ?? 0);
+        return hash;
+      }
     }
 
     public override string ToString()
