@@ -76,7 +76,15 @@ namespace torneTec.SetupGen.SetupGenDB
 
     public override int GetHashCode()
     {
-      return base.GetHashCode();
+      unchecked
+      {
+        int hash = 17;
+        hash = (hash * 31) + (this.childPackageName == null ? 0 : this.childPackageName.GetHashCode());
+        hash = (hash * 31) + this.isOptional.GetHashCode();
+        hash = (hash * 31) + this.isRequired.GetHashCode();
+        hash = (hash * 31) + (this.parentPackageName == null ? 0 : this.parentPackageName.GetHashCode());
+        return hash;
+      }
     }
 
     #region Implementation of IPackageVisibility
