@@ -88,7 +88,15 @@ namespace torneTec.SetupGen.SetupGenDB
 
     public override int GetHashCode()
     {
-      return base.GetHashCode();
+      unchecked
+      {
+        int hash = 17;
+        hash = (hash * 31) + (this.BrDirName == null ? 0 : this.BrDirName.GetHashCode());
+        hash = (hash * 31) + (this.MSIPropertyName == null ? 0 : this.MSIPropertyName.GetHashCode());
+        hash = (hash * 31) + this.PathTranslationSequence;
+        hash = (hash * 31) + (this.ReplacementPath == null ? 0 : this.ReplacementPath.GetHashCode());
+        return hash;
+      }
     }
 
     #region IPathTranslation Members
