@@ -248,12 +248,17 @@ namespace torneTec.SetupGen.SetupGenDB
     }
 
     /// <summary>
-    /// Throws InvalidCastException for another type and NullReferenceException for null. Strings
+    /// Returns false for null and for another type. Strings
     /// compare ordinally and case-sensitively.
     /// </summary>
     public override bool Equals(object obj)
     {
-      ServiceDefinition other = (ServiceDefinition)obj;
+      ServiceDefinition other = obj as ServiceDefinition;
+      if (other == null)
+      {
+        return false;
+      }
+
       if (this.Account != other.Account)
       {
         return false;
@@ -627,7 +632,7 @@ namespace torneTec.SetupGen.SetupGenDB
       stringBuilder.AppendLine("IsInteractive: " + this.IsInteractive.ToString(CultureInfo.InvariantCulture));
       stringBuilder.AppendLine("IsVital: " + this.IsVital.ToString(CultureInfo.InvariantCulture));
       stringBuilder.AppendLine("LoadOrderGroup: " + this.LoadOrderGroup.ToString(CultureInfo.InvariantCulture));
-      stringBuilder.AppendLine("Password: " + this.Password.ToString(CultureInfo.InvariantCulture));
+      stringBuilder.AppendLine("Password: ********");
       stringBuilder.AppendLine("ProgrammCommandLine: " + this.ProgrammCommandLine.ToString(CultureInfo.InvariantCulture));
       stringBuilder.AppendLine("RebootMessage: " + this.RebootMessage.ToString(CultureInfo.InvariantCulture));
       stringBuilder.AppendLine("Remove: " + this.Remove.ToString(CultureInfo.InvariantCulture));
