@@ -219,7 +219,15 @@ namespace torneTec.SetupGen.SetupGenDB
         #region GetHashCode
         public override int GetHashCode()
         {
-          return base.GetHashCode();
+          unchecked
+          {
+            int hash = 17;
+            foreach (string s in new string[] { Arguments, BrComponentName, Description, DestPath, IconFileComponent,
+                                                IconFileName, IconIndex, Name, ShortcutName, Target, WorkDir })
+              hash = hash * 31 + (s == null ? 0 : s.GetHashCode());
+            hash = hash * 31 + (ShowMaximized ? 1 : 0);
+            return hash * 31 + (ShowMinimized ? 1 : 0);
+          }
         }
         #endregion GetHashCode
 
