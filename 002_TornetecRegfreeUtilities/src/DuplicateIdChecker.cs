@@ -104,7 +104,7 @@ namespace Tornetec.Regfree.Utilities
 
 		IEnumerator IEnumerable.GetEnumerator()
 		{
-			return new EntryEnumerator(duplicateResults);
+			return GetEnumerator();
 		}
 
 		private void CheckDoubleEntries()
