@@ -277,11 +277,11 @@ namespace Tornetec.Regfree.Utilities
                 switch (assemblyArchitecture)
                 {
                     case NativeMethods.MachineType.IMAGE_FILE_MACHINE_I386:
+                        type = ManifestArchitectureDefinition.Win32;
                         if(IsManaged)
-                            type = ManifestArchitectureDefinition.Msil;
+                            architecture = ManifestArchitectureDefinition.Msil;
                         else
-                            type = ManifestArchitectureDefinition.Win32;
-                        architecture = ManifestArchitectureDefinition.X86;
+                            architecture = ManifestArchitectureDefinition.X86;
                         break;
                     case NativeMethods.MachineType.IMAGE_FILE_MACHINE_AMD64:
                         architecture = ManifestArchitectureDefinition.X64;

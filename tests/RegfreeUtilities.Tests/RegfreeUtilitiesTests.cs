@@ -302,6 +302,11 @@ namespace RegfreeUtilities.Tests
             Assert.Equal("Net", managed.AsIdenity.name);
             Assert.Equal("0.0.0.0", managed.AsIdenity.version);
             Assert.Equal("amd64", managed.AsIdenity.processorArchitecture);
+
+            // a 32-bit managed image is a win32 assembly for any processor
+            var managed32 = new DllAssemblyManifest(new FileInfo(new PeImage { ClrFlags = 1 }.Write(Path.Combine(dir, "Net32.dll"))));
+            Assert.Equal("win32", managed32.AsIdenity.type);
+            Assert.Equal("msil", managed32.AsIdenity.processorArchitecture);
         }
 
         [Fact]
