@@ -94,7 +94,7 @@ namespace Tornetec.Regfree.Utilities
                                                 NativeMethods.FileMapAccess.FILE_MAP_READ,
                                                 0, 0, 0x0);
 
-            if (memoryMappedFileBase.ToInt32() == 0)
+            if (memoryMappedFileBase == IntPtr.Zero)
             {
                 return;
             }
@@ -174,7 +174,7 @@ namespace Tornetec.Regfree.Utilities
             // returns a default value if the image directory index or the entry is out of bounds
 			T ret = new T();
 
-            if (IsValid && memoryMappedFileBase.ToInt32() != 0)
+            if (IsValid && memoryMappedFileBase != IntPtr.Zero)
             {
                 NativeMethods.IMAGE_NT_HEADERS ntHeaders = GetStructure<NativeMethods.IMAGE_NT_HEADERS>(baseNTHeaderAddress);
                 
@@ -192,11 +192,11 @@ namespace Tornetec.Regfree.Utilities
 						return ret;
 					}
 					uint fileOffset = RVAToFileOffset(rva);
-					if ((long)fileOffset + Marshal.SizeOf(typeof(T)) > fileSize)
+					if (fileOffset == 0 || (long)fileOffset + Marshal.SizeOf(typeof(T)) > fileSize)
 					{
 						return ret;
 					}
-					long baseAdress = GetAddressFromRva(rva);
+					long baseAdress = (long)memoryMappedFileBase + fileOffset;
 
 					ret = GetStructure<T>(new IntPtr(baseAdress));
             }
@@ -233,7 +233,7 @@ namespace Tornetec.Regfree.Utilities
 			NativeMethods.IMAGE_NT_HEADERS ntHeaders = GetStructure<NativeMethods.IMAGE_NT_HEADERS>(baseNTHeaderAddress);
 			// get the base offset to the first section header
 			// this is base NT header + offset to optional header + size of the optional header
-			int sectionHeadersBaseOffset = baseNTHeaderAddress.ToInt32() + optionalHeaderOffset + ntHeaders.FileHeader.SizeOfOptionalHeader;
+			long sectionHeadersBaseOffset = (long)baseNTHeaderAddress + optionalHeaderOffset + ntHeaders.FileHeader.SizeOfOptionalHeader;
 			// offset of the first section header within the file
 			long sectionHeadersFileOffset = ((long)baseNTHeaderAddress - (long)memoryMappedFileBase) + optionalHeaderOffset + ntHeaders.FileHeader.SizeOfOptionalHeader;
 
