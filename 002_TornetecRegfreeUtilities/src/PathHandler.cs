@@ -38,17 +38,15 @@ namespace Tornetec.Regfree.Utilities
                 if (success)
                 {
                     path = sb.ToString();
-                    // Removes the leading run of separators and dots that the native call puts in
+                    // Removes the leading current-folder step that the native call puts in
                     // front, e.g. .\sub\ becomes sub\.
-                    path = path.TrimStart(new[]
-                                               {
-                                                   Path.DirectorySeparatorChar,
-                                                   Path.AltDirectorySeparatorChar,
-                                                   '.'
-                                               });
+                    if (path.StartsWith("." + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                    {
+                        path = path.Substring(2);
+                    }
                     // For sub\ the trailing separator makes GetDirectoryName return sub; for a
                     // file target such as sub\a.dll it also returns sub.
-                    path = Path.GetDirectoryName(path);
+                    path = path.Length == 0 ? path : Path.GetDirectoryName(path);
                 }
             }
 
