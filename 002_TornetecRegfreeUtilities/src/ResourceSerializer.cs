@@ -26,8 +26,8 @@ namespace Tornetec.Regfree.Utilities
         }
 
         /// <summary>
-        /// Static state shared across calls. Nothing here resets it to -1, so a language found
-        /// during one write is also used by later writes.
+        /// Static state shared across calls. Nothing here resets it to -1; a write uses it only
+        /// when the resource being written already exists.
         /// </summary>
         public static int CurrentLanguageId { get; set; }
 
@@ -95,7 +95,7 @@ namespace Tornetec.Regfree.Utilities
 
                 // E.g. an existing resource in language 1033 makes the new data be written as 1033
                 // instead of neutral.
-                if (CurrentLanguageId != -1)
+                if (IntPtr.Zero != res && CurrentLanguageId != -1)
                 {
                     langId = CurrentLanguageId;
                 }
