@@ -808,6 +808,7 @@ namespace torneTec.SetupGen.MasterSetup.Core.Entities
             catch (Exception e)
             {
                 Logger.Instance.LogWarningMessage("Could not read actual RefCounts. Reason: " + e.Message);
+                refCountsListHasEntries = false;
             }
 
             return refCountsListHasEntries;
