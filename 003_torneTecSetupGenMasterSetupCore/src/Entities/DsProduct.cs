@@ -81,16 +81,17 @@ namespace torneTec.SetupGen.MasterSetup.Core.Entities
 
             foreach (var curSupp in this.SetupInfoXml.DsSupportedOs.DsOsNames.Where(curSupp => DsTargetSystemInformations.Instance.OsName.Equals(curSupp.OsName, StringComparison.OrdinalIgnoreCase)))
             {
-                // An empty or non-numeric SP attribute makes Convert.ToUInt16 throw; an empty
-                // string is not read as 0.
-                if (DsTargetSystemInformations.Instance.OsServicePackMajor == Convert.ToUInt16(curSupp.OsServicePack))
+                // A non-numeric SP attribute makes Convert.ToUInt16 throw; an empty
+                // string is read as 0.
+                ushort suppServicePack = String.IsNullOrEmpty(curSupp.OsServicePack) ? (ushort)0 : Convert.ToUInt16(curSupp.OsServicePack);
+                if (DsTargetSystemInformations.Instance.OsServicePackMajor == suppServicePack)
                 {
                     this.IsOsCompatible = true;
                     this.OsWarn = curSupp.OsWarn;
                     return;
                 }
 
-                if (DsTargetSystemInformations.Instance.OsServicePackMajor < Convert.ToUInt16(curSupp.OsServicePack))
+                if (DsTargetSystemInformations.Instance.OsServicePackMajor < suppServicePack)
                 {
                     this.IsOsCompatible = true;
                     this.OsWarn = true; 
