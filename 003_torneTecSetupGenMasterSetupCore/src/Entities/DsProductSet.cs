@@ -336,6 +336,7 @@ public class DsProductSet : DsEntityBase, IComparable<DsProductSet>
         var x = this.DsProductSetInstances.Where(e => e.UiActionState == state).ToList();
         foreach (var instance in x)
         {
+            bool headerWritten = false;
             // Filter unwanted entries from PS_AddUp_Dvd_Tag_Selection, e.g. with State "Dependent Install" or "Disabled & Selected"
             if (!showAll && ((instance.UiActionState == InstallationActionStateEnum.DependentInstall && (instance.SelectionState == SelectionStateEnum.InstalledAndSelected || instance.SelectionState == SelectionStateEnum.InstalledAndNotSelected))
             || (instance.UiActionState == InstallationActionStateEnum.DisabledSelected && instance.SelectionState == SelectionStateEnum.InstalledAndSelected)))
@@ -347,13 +348,8 @@ public class DsProductSet : DsEntityBase, IComparable<DsProductSet>
             // when listing referenced tags.
             if (!getReferencedTags && instance.Products.Count == 0)
             {
-                // Uses a substring test on the whole summary, so a name contained in an earlier
-                // line also suppresses its header.
-                if (!summary.Contains(instance.UiName))
-                {
-                    summary += "[x]" + instance.UiName + "\n";
-                    summary += "[i]No item defined.\n";
-                }
+                summary += "[x]" + instance.UiName + "\n";
+                summary += "[i]No item defined.\n";
                 continue;
             }
 
@@ -366,9 +362,10 @@ public class DsProductSet : DsEntityBase, IComparable<DsProductSet>
                     continue;
                 }
 
-                if (!summary.Contains(instance.UiName))
+                if (!headerWritten)
                 {
                     summary += "[x]" + instance.UiName + "\n";
+                    headerWritten = true;
                 }
 
                 string reli = string.Empty;
