@@ -224,10 +224,10 @@ namespace torneTec.SetupGen.MasterSetup.Core.Entities
             RunSessionManagerDefault = cfg.RunSessionManagerDefault;
             DefaultTargetSubFolder = cfg.DefaultTargetSubFolder;
             // The file value is reduced by 12 before it is stored, so a file value of 260 becomes
-            // 248. A value that is not an integer makes int.Parse throw here; it is never caught
-            // in this constructor, which means the IsValidIntString check cannot report it for
-            // objects built from a file.
-            MaxPathLength = (int.Parse(cfg.MaxPathLength) - 12).ToString();
+            // 248. A value that is not an integer, including an omitted element, is kept as read
+            // so that the IsValidIntString check can report it.
+            int maxPathLength;
+            MaxPathLength = int.TryParse(cfg.MaxPathLength, out maxPathLength) ? (maxPathLength - 12).ToString() : cfg.MaxPathLength;
             GlobalDiskCostSystemMb = cfg.GlobalDiskCostSystemMb;
             MsiSetups = Helper.ObjectHelper.ObjectCopier.CloneClass<List<DsMsiSetup>>(cfg.MsiSetups);
             DsEulaConfigurations = Helper.ObjectHelper.ObjectCopier.CloneClass<List<DsEulaConfiguration>>(cfg.DsEulaConfigurations);
@@ -413,6 +413,19 @@ namespace torneTec.SetupGen.MasterSetup.Core.Entities
                 }
             }
 
+            if (DsEulaConfigurations != null)
+            {
+                foreach (DsEulaConfiguration euConfig in DsEulaConfigurations)
+                {
+                    // validate setting of all eula configurations at once
+                    foreach (string s in euConfig.ValidateEulaConfiguration())
+                    {
+                        Helper.Errors.DsErrorState.IncrementErrorCount();
+                        Tornetec.SetupGen.Logging.Logger.Instance.LogErrorMessage("Validation Error in DsEulaConfiguration: " + s);
+                    }
+                }
+            }
+
             // Only EULA names referenced by some product set are checked. The key collects the
             // referencing set names, for example "'A' 'B' ".
             foreach (KeyValuePair<string, string> euUnique in productSetsWhichDefineEula)
@@ -422,13 +435,6 @@ namespace torneTec.SetupGen.MasterSetup.Core.Entities
                 {
                     foreach (DsEulaConfiguration euConfig in DsEulaConfigurations)
                     {
-                        // validate setting of all eula configurations at once
-                        foreach (string s in euConfig.ValidateEulaConfiguration())
-                        {
-                            Helper.Errors.DsErrorState.IncrementErrorCount();
-                            Tornetec.SetupGen.Logging.Logger.Instance.LogErrorMessage("Validation Error in DsEulaConfiguration: " + s);
-                        }
-
                         // now check if eula is there
                         if (euConfig.UniqueEulaName.Equals(euUnique.Key))
                         {
