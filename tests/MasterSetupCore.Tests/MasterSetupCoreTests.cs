@@ -144,8 +144,13 @@ namespace MasterSetupCore.Tests
                 Assert.Equal("/opt/ProductA_Set 3", read.DsUserInputProduct.DsBootStrapperProperties["DSTARGETDIR"]);
 
                 DsProduct product = session.DsReleaseDvd.DsProductSetupsOnDvd[new Guid(TestMedia.MainProductCode)];
-                product.GenerateBootStrapperArgumentLineModify((string)Registry.LocalMachine.OpenSubKey(ArpEntry.UninstallKeyPath + "\\" + instanceCode).GetValue("UninstallString"), bs.InstanceGuid);
+                string uninstallString = (string)Registry.LocalMachine.OpenSubKey(ArpEntry.UninstallKeyPath + "\\" + instanceCode).GetValue("UninstallString");
+                product.GenerateBootStrapperArgumentLineModify(uninstallString, bs.InstanceGuid);
                 Assert.StartsWith("--modify \"" + instanceCode + "\" --ignorependingreboot --load \"" + product.ProductUnattendedFile + "\"", product.ProductDvdBootStrapperArgs);
+                Assert.Equal("/opt/Bootstrapper/Bootstrapper.exe", product.ProductDvdBsFullName);
+                product.GenerateBootStrapperArgumentLineUninstall(uninstallString);
+                Assert.Equal("/opt/Bootstrapper/Bootstrapper.exe", product.ProductDvdBsFullName);
+                Assert.StartsWith("--uninstall " + instanceCode, product.ProductDvdBootStrapperArgs);
 
                 bs.ManageRefCounts();
                 bs.ManageReferencedReleases(TestMedia.DvdArpName);

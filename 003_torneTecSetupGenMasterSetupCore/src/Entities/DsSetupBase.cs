@@ -363,8 +363,8 @@ namespace torneTec.SetupGen.MasterSetup.Core.Entities
                 throw new Exception(error);
             }
 
-            // Only leading space is trimmed, so a quoted path keeps its opening quote and the
-            // executable part then begins with it.
+            // Only leading space is trimmed here; the quotes around a quoted path are removed
+            // when the string is split below.
             arpUninstallstring = arpUninstallstring.TrimStart();
 
             int indexBs = arpUninstallstring.IndexOf("Bootstrapper.exe", StringComparison.OrdinalIgnoreCase);
@@ -381,8 +381,9 @@ namespace torneTec.SetupGen.MasterSetup.Core.Entities
                 // For example "C:\P\Bootstrapper.exe --uninstall X" splits at index 5 into
                 // "C:\P\Bootstrapper.exe" and "--uninstall X". The literal's length is used
                 // because the match ignores case but has the same length.
-                ProductDvdBsFullName = arpUninstallstring.Substring(0, indexBs + bootStrapperExe.Length);
+                ProductDvdBsFullName = arpUninstallstring.Substring(0, indexBs + bootStrapperExe.Length).TrimStart('"');
                 cmdLineArgs = arpUninstallstring.Substring(indexBs + bootStrapperExe.Length);
+                if (arpUninstallstring.StartsWith("\"") && cmdLineArgs.StartsWith("\"")) cmdLineArgs = cmdLineArgs.Substring(1);
                 cmdLineArgs = cmdLineArgs.Trim();
 
                 StringBuilder sb = new StringBuilder();
@@ -440,7 +441,7 @@ namespace torneTec.SetupGen.MasterSetup.Core.Entities
             try
             {
                 ProductDvdBsFullName = arpUninstallstring.Substring(0, indexBs +
-                                                                       bootStrapperExe.Length);
+                                                                       bootStrapperExe.Length).TrimStart('"');
                 // Instance GUID in braces and upper case, for example --modify "{…}".
                 cmdLineArgs = "--modify \"" + instanceGuid.ToString("B").ToUpper() + "\"";
 
@@ -504,7 +505,7 @@ namespace torneTec.SetupGen.MasterSetup.Core.Entities
 
             try
             {
-                ProductDvdBsFullName = arpUninstallstring.Substring(0, indexBs + bootStrapperExe.Length);
+                ProductDvdBsFullName = arpUninstallstring.Substring(0, indexBs + bootStrapperExe.Length).TrimStart('"');
                 cmdLineArgs = "--repair \"" + instanceGuid.ToString("B").ToUpper() + "\"";
 
                 StringBuilder sb = new StringBuilder();
