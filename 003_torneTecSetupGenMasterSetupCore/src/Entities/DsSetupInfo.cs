@@ -152,8 +152,12 @@ namespace torneTec.SetupGen.MasterSetup.Core.Entities
                 try
                 {
                     // Enum.Parse is case-sensitive here and also accepts numeric text. For example
-                    // "5" parses even when no member has the value 5.
+                    // "5" parses even when no member has the value 5, and is then rejected below.
                     SetupKind = (SetupKindEnum)Enum.Parse(typeof(SetupKindEnum), kind);  
+                    if (!Enum.IsDefined(typeof(SetupKindEnum), SetupKind))
+                    {
+                        throw new ArgumentException(string.Format("Requested value '{0}' was not found.", kind));
+                    }
                 }
                 catch (Exception ecx)
                 {
@@ -211,10 +215,10 @@ namespace torneTec.SetupGen.MasterSetup.Core.Entities
             // is dropped.
             if (splits.Length > 1)
             {
-                rest = splits[1];
+                rest = splits[1].TrimStart(new char[] { '\\', '/' });
             }
-            // Path.Combine discards the name when the rest is rooted. For example,
-            // "[ProgramFilesFolder]\App" gives "\App".
+            // Path.Combine discards the name when the rest is rooted, so leading separators
+            // are removed from the rest above.
             transformedBaseDir = Path.Combine(name, rest);
             return transformedBaseDir;
         }
