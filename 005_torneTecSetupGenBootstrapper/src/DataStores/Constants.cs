@@ -191,9 +191,9 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
         /// Example line: Error"Short text"("Long text"). The short message must not be empty, while
         /// the long message may be. Quotes are not allowed inside either message.
         /// </summary>
-        public const string FindErrorCommandInComandOutputRegex = @"^(?<Command>(" + ErrorCommandName + @")[ \t]*" +
+        public const string FindErrorCommandInComandOutputRegex = @"^(?<Command>(" + ErrorCommandName + @"))[ \t]*" +
                                                                   "\\\"" + @"(?<ShortMessage>[^\""]+)\""[ \t]*" +
-                                                                  @"\([ \t]*\""(?<LongMessage>[^\""]*)\""[ \t]*\))$";
+                                                                  @"\([ \t]*\""(?<LongMessage>[^\""]*)\""[ \t]*\)$";
 
         // depending group indices
         public const string ErrorCommandMatchGroupsIndex = "Command";
