@@ -628,13 +628,13 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             Feature retVal = null;
             if (c != null)
             {
-                // The loop never assigns, so this method always returns null, or throws on a null
-                // or empty path.
+                // The first feature found is returned; a null or empty path throws.
                 foreach (Feature f in c)
                 {
                     // Feature twins won't be introduced into Bootstrapper.
                     // Twins will be introduced by the FeatureTree.
-                    // But for safety reasons we don't set or break...
+                    retVal = f;
+                    break;
                 }
             }
             else
