@@ -594,7 +594,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 foreach (string buf in propertiesSection.AllSettings("p"))
                     sb.AppendLine(buf);
                 IDictionary<string, string> properties;
-                ok = PropertyStore.PropertiesFromString(sb.ToString(), out properties);
+                ok = PropertyStore.PropertiesFromString(sb.ToString(), out properties) && ok;
 				// If parsing succeeds but yields null, the property store stays unchanged.
 				if (ok && properties != null)
                 {
@@ -1264,14 +1264,16 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             string msiInstallLanguageId = "00";
             try
             {
-                Microsoft.Win32.RegistryKey langKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Nls\Language");
-                if (langKey != null)
+                using (Microsoft.Win32.RegistryKey langKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control\Nls\Language"))
                 {
-                    string langValue = (string)langKey.GetValue("InstallLanguage", "0000");
-                    // The registry value is four characters and only its last two are kept; "0407"
-                    // gives "07". A shorter value makes Substring throw, and the catch below then
-                    // falls back to "00".
-                    msiInstallLanguageId = langValue.Substring(2, 2);
+                    if (langKey != null)
+                    {
+                        string langValue = (string)langKey.GetValue("InstallLanguage", "0000");
+                        // The registry value is four characters and only its last two are kept; "0407"
+                        // gives "07". A shorter value makes Substring throw, and the catch below then
+                        // falls back to "00".
+                        msiInstallLanguageId = langValue.Substring(2, 2);
+                    }
                 }
             }
             catch(Exception)
