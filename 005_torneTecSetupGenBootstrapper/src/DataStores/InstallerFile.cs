@@ -142,9 +142,9 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                     ErrorState.PreMsiErrorLevel_3 = -100;
                     Logger.Instance.LogErrorMessage("Invalid PRODUCTCODE im MSI file: {0}. Must end with '0'", productCode);
                     // Application.Exit only posts a shutdown to the message loop and returns, so
-                    // execution falls through and the code is still rewritten and returned;
-                    // callers cannot rely on this branch stopping the constructor.
+                    // the exception below stops the constructor.
                     Application.Exit();
+                    throw new MsiAccessException("Invalid PRODUCTCODE in MSI file: \"" + productCode + "\". Must end with '0'.");
                     }
 
 
@@ -186,9 +186,10 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                     {
                     ErrorState.PreMsiErrorLevel_3 = -100;
                     Logger.Instance.LogErrorMessage("Invalid UPGRADECODE im MSI file: {0}. Must end with '0'", upgradeCode);
-                    // As in GetProductCode, execution continues after Exit, so a bad code is still
-                    // rewritten.
+                    // As in GetProductCode, execution continues after Exit, so the exception below
+                    // rejects the code.
                     Application.Exit();
+                    throw new MsiAccessException("Invalid UPGRADECODE in MSI file: \"" + upgradeCode + "\". Must end with '0'.");
                     }
 
 
@@ -203,8 +204,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 return upgradeCode;
                 }
 
-            // Thrown out of the constructor, so the partly built stores stay with an object the
-            // caller never receives.
+            // Thrown out of the constructor, which then disposes the partly built object.
             throw new MsiAccessException("There is no property \"UpgradeCode\" in the MSI file: \"" + (MsiFileInfo != null ? MsiFileInfo.FullName : "unknown") + "\".");
             }
 
@@ -215,6 +215,8 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
         public InstallerFile(string fileName)
             : base(fileName)
             {
+            try
+                {
             // Both checks set the error level and log before throwing, so the launcher's exit
             // state reflects the failure even if the exception is caught higher up.
             if (!MsiPropertyStore.Properties.ContainsKey("ProductCode"))
@@ -264,6 +266,12 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             // done or its error is logged.
             ProductCode = GetProductCode();
             UpgradeCode = GetUpgradeCode();
+                }
+            catch
+                {
+                Dispose();
+                throw;
+                }
             }
 
         /// <summary>
