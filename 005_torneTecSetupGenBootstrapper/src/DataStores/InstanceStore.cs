@@ -22,9 +22,9 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
             set
             {
                 // Clear runs on the old list before the swap, so anyone still holding the old
-                // reference sees it emptied. If value is the current list itself, the list ends up
-                // empty.
-                m_installedInstances.Clear();
+                // reference sees it emptied. If value is the current list itself, it is kept as is.
+                if (!ReferenceEquals(m_installedInstances, value))
+                    m_installedInstances.Clear();
                 m_installedInstances = value;
             }
         }
