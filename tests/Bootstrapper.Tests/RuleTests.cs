@@ -86,6 +86,7 @@ namespace Bootstrapper.Tests
 
             Assert.Equal("deep|fromenv|1|0", VariablePattern.ReplaceVariables("[[VP_A]]|[%VP_ENV]|[#" + file + "]|[#" + file + ".no]"));
             Assert.Equal("1|0|", VariablePattern.ReplaceVariables(@"[$HKLM\SOFTWARE\VpTest\Here]|[$HKLM\SOFTWARE\VpTest\Gone]|[VP_UNSET]"));
+            Assert.Equal("first\ndeep\nlast", VariablePattern.ReplaceVariables("first\n[VP_B]\nlast"));
             Assert.True(VariablePattern.EvaluateCondition("[VP_ONE]==1 && [VP_B]!=x"));
             Assert.False(VariablePattern.EvaluateCondition("[VP_ONE]==1 && [VP_B]==x"));
             Assert.False(VariablePattern.EvaluateCondition("[VP_UNSET]"));

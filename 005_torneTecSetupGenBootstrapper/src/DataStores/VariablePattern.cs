@@ -35,7 +35,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 // The lazy prefix and the pattern that excludes brackets pick the first innermost
                 // placeholder, so "[a[b]]" resolves "[b]" first. The greedy postfix swallows the
                 // rest, so there is at most one match per pass.
-                foreach (Match m in Regex.Matches(result.ToString(), "(?<Prefix>.*?)\\[(?<ReplType>[%&?$#]?)(?<ReplPattern>[^\\]\\[]+)\\](?<Postfix>.*)"))
+                foreach (Match m in Regex.Matches(result.ToString(), "(?<Prefix>.*?)\\[(?<ReplType>[%&?$#]?)(?<ReplPattern>[^\\]\\[]+)\\](?<Postfix>.*)", RegexOptions.Singleline))
                 {
                     foundMatch = true;
                     String prefix = m.Groups["Prefix"].Captures[0].ToString();
@@ -55,9 +55,9 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                         Logger.Instance.LogErrorMessage("Variable replace: can't replace pattern \"{0}\" of type \"{1}\", exception: \"{2}\"", replacePattern, replType, ex.Message);
                         throw;
                     }
-                    // If the replacement contains the whole current text, substituting would never
+                    // If the replacement contains the placeholder itself, substituting would never
                     // end; the loop stops and leaves the text as it is.
-                    if (!replacedVariable.Contains(result.ToString()))
+                    if (!replacedVariable.Contains("[" + replType + replacePattern + "]"))
                     {
                         // The text is rebuilt from the parts around the match, and the outer loop
                         // then searches the new text again from its start.
@@ -355,6 +355,13 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 Logger.Instance.LogErrorMessage("Can't check registry key for existence: error accessing registry at \"{0}\\{1}\\{2}\", exception: \"{3}\". Assuming the key does not exist.",
                         srcRegBaseKey.Name, srcRegKeyPath, srcRegValueName, ex.Message);
                 Logger.Instance.LogErrorMessage("Stack trace: {0}", Logger.Instance.GetFullStackTrace(ex));
+            }
+            finally
+            {
+                if (null != evalRegKey && evalRegKey != srcRegBaseKey)
+                {
+                    evalRegKey.Close();
+                }
             }
             return resolvedKeyState;
         }
