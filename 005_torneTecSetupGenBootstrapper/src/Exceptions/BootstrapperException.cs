@@ -44,9 +44,10 @@ namespace torneTec.SetupGen.Bootstrapper.Exceptions
         public static void HandleUnknownException(object sender, UnhandledExceptionEventArgs args)
         {
             Exception ex = (Exception)args.ExceptionObject;
-            // Path.Combine does not create the torneTecInstaller folder. If that folder is
-            // missing, StreamWriter throws inside this handler.
+            // Path.Combine does not create the torneTecInstaller folder, so it is created
+            // here before StreamWriter opens the log file.
             string sLogFile = Path.Combine(Path.GetTempPath(), "torneTecInstaller", "torneTecInstaller.log");
+            Directory.CreateDirectory(Path.GetDirectoryName(sLogFile));
 
             string sMessage = DateTime.Now.ToString(System.Globalization.CultureInfo.InvariantCulture)
                 + " ERROR torneTec.SetupGen.BootStrapper: Execution ended with error";
