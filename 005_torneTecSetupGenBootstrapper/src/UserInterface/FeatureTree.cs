@@ -719,9 +719,9 @@ namespace torneTec.SetupGen.Bootstrapper.UserInterface
 
                 if (!childNode.Feature.ToBeInstalled)
                 {
-                    if (node.Selected)
+                    if (childNode.Selected)
                     {
-                        NodeClicked(node);
+                        NodeClicked(childNode);
                     }
                 }
                 else
@@ -828,7 +828,7 @@ namespace torneTec.SetupGen.Bootstrapper.UserInterface
                 if (parentNode.isSelectable)
                 {
                     // if no selected, the parent node has to selected
-                    parentNode.Selected = clickedNode.Selected;
+                    parentNode.Selected = true;
                     queuedNodes.Enqueue(parentNode);
 
                     parentNode = parentNode.getParent();
