@@ -297,15 +297,14 @@ namespace Tornetec.Common.Tools
 
                     if (DoRegisterForUser)
                     {
-                        // The directory of the library path is passed as the help directory. With
-                        // a number suffix this is still the module's folder, because the "\N" is
-                        // taken as the last path segment.
-                        Win32Api.RegisterTypeLibForUser(typelib, LibraryPath, Path.GetDirectoryName(LibraryPath));
+                        // The directory of the module path is passed as the help directory, so a
+                        // number suffix on the library path still gives the module's folder.
+                        Win32Api.RegisterTypeLibForUser(typelib, LibraryPath, Path.GetDirectoryName(ModulePath));
                         result = FormatSuccess("registering for user");
                     }
                     else
                     {
-                        Win32Api.RegisterTypeLib(typelib, LibraryPath, Path.GetDirectoryName(LibraryPath));
+                        Win32Api.RegisterTypeLib(typelib, LibraryPath, Path.GetDirectoryName(ModulePath));
                         result = FormatSuccess("registering");
                     }
                 }
