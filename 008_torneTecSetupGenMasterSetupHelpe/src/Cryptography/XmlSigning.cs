@@ -25,7 +25,8 @@ namespace torneTec.SetupGen.MasterSetup.Helper.Cryptography
                 try
                 {
                     // create RSA class without key container
-                    RSACryptoServiceProvider rsa = new RSACryptoServiceProvider();
+                    using (RSACryptoServiceProvider rsa = new RSACryptoServiceProvider())
+                    {
 
                     // instantiate with public key
                     rsa.FromXmlString(Resources.XmlSigningPublicKey);
@@ -53,6 +54,7 @@ namespace torneTec.SetupGen.MasterSetup.Helper.Cryptography
 
                         // verify signature
                         result = signedXml.CheckSignature(rsa);
+                    }
                     }
                 }
                 catch (Exception e)
