@@ -140,6 +140,7 @@ namespace torneTec.SetupGen.MasterSetup.Helper.Dialog
       // SelectedFile mirrors the text box while the dialog is open, so a validation function can
       // read it. It is cleared to null when the dialog returns.
       SelectedFile = file.FullName;
+      FileInfo startFile = file;
       StackPanel panel = new StackPanel();
       panel.Orientation = Orientation.Vertical;
       panel.Width = 500d;
@@ -179,7 +180,7 @@ namespace torneTec.SetupGen.MasterSetup.Helper.Dialog
       button.Click += (RoutedEventHandler)((sender, args) =>
       {
         // A null return from the picker means the user cancelled, and the typed text is kept.
-        FileInfo selectedFile = DialogTypeExtensions.OpenFileDialog(new FileInfo(textBox.Text), filter);
+        FileInfo selectedFile = DialogTypeExtensions.OpenFileDialog(string.IsNullOrEmpty(textBox.Text) ? startFile : new FileInfo(textBox.Text), filter);
         if (selectedFile == null)
           return;
         textBox.Text = selectedFile.FullName;
@@ -217,6 +218,7 @@ namespace torneTec.SetupGen.MasterSetup.Helper.Dialog
       System.Func<bool> validation = null)
     {
       SelectedPath = path.FullName;
+      DirectoryInfo startPath = path;
       StackPanel panel = new StackPanel();
       panel.Orientation = Orientation.Vertical;
       panel.Width = 500d;
@@ -257,7 +259,7 @@ namespace torneTec.SetupGen.MasterSetup.Helper.Dialog
       {
         string selectedPath;
         // The text box is updated only when the folder picker reports success.
-        if (!DialogTypeExtensions.OpenFolderDialog(new DirectoryInfo(textBox.Text), out selectedPath, false))
+        if (!DialogTypeExtensions.OpenFolderDialog(string.IsNullOrEmpty(textBox.Text) ? startPath : new DirectoryInfo(textBox.Text), out selectedPath, false))
           return;
         textBox.Text = selectedPath;
       });
@@ -308,9 +310,8 @@ namespace torneTec.SetupGen.MasterSetup.Helper.Dialog
       // 02, 01, 00 and then closes.
       _timer = new DispatcherTimer(new TimeSpan(0, 0, 1), DispatcherPriority.Normal, (EventHandler)((e, m) =>
       {
-        // The "ss" format shows only the seconds component, so a start of 90 seconds displays as
-        // 30, not 90.
-        tbTime.Text = _time.ToString(@"ss");
+        // The remaining time is shown as total seconds, so a start of 90 seconds displays as 90.
+        tbTime.Text = ((int)_time.TotalSeconds).ToString("00");
         if (_time == TimeSpan.Zero)
         {
           _timer.Stop();
@@ -822,9 +823,11 @@ namespace torneTec.SetupGen.MasterSetup.Helper.Dialog
       System.Windows.MessageBoxResult result;
       // Holds a lock around the modal loop. ShowDialog pumps messages on the same thread, and the
       // monitor is re-entrant, so a nested dialog opened from within a dialog on the UI thread
-      // does not deadlock. Method is overwritten by any nested call.
+      // does not deadlock. A nested call replaces Method only while its own dialog is open.
       lock (modalDialogObject)
       {
+        System.Func<bool> outerMethod = Method;
+        Button outerMessage = BtnMessage;
         Method = validation;
 
         var completeContent = new Grid();
@@ -863,6 +866,8 @@ namespace torneTec.SetupGen.MasterSetup.Helper.Dialog
 
         result = supplementedDialog._result;
         _dialogs.RemoveLast();
+        Method = outerMethod;
+        BtnMessage = outerMessage;
       }
 
       // DefaultButton and ErrorMessage apply to one dialog only, so they go back to their defaults
@@ -894,6 +899,8 @@ namespace torneTec.SetupGen.MasterSetup.Helper.Dialog
       System.Windows.MessageBoxResult result;
       lock (modalDialogObject)
       {
+        System.Func<bool> outerMethod = Method;
+        Button outerMessage = BtnMessage;
         Method = validation;
 
         var completeContent = new Grid();
@@ -974,6 +981,8 @@ namespace torneTec.SetupGen.MasterSetup.Helper.Dialog
 
         result = supplementedDialog._result;
         _dialogs.RemoveLast();
+        Method = outerMethod;
+        BtnMessage = outerMessage;
       }
 
       DefaultButton = System.Windows.Forms.MessageBoxDefaultButton.Button2;
@@ -1005,6 +1014,8 @@ namespace torneTec.SetupGen.MasterSetup.Helper.Dialog
       System.Windows.MessageBoxResult result;
       lock (modalDialogObject)
       {
+        System.Func<bool> outerMethod = Method;
+        Button outerMessage = BtnMessage;
         Method = validation;
         var subTitleBlock = new System.Windows.Controls.TextBox();
         subTitleBlock.Style = null;
@@ -1102,6 +1113,8 @@ namespace torneTec.SetupGen.MasterSetup.Helper.Dialog
 
         result = supplementedDialog._result;
         _dialogs.RemoveLast();
+        Method = outerMethod;
+        BtnMessage = outerMessage;
       }
 
       DefaultButton = System.Windows.Forms.MessageBoxDefaultButton.Button2;
