@@ -36,9 +36,10 @@ namespace torneTec.SetupGen.MasterSetup.Helper.IniFile
             // file with no recognised mark, including UTF-8 without one, is reported as ASCII.
             if (bom[0] == 0x2b && bom[1] == 0x2f && bom[2] == 0x76) return Encoding.UTF7;
             if (bom[0] == 0xef && bom[1] == 0xbb && bom[2] == 0xbf) return Encoding.UTF8;
+            if (bom[0] == 0xff && bom[1] == 0xfe && bom[2] == 0 && bom[3] == 0) return Encoding.UTF32; //UTF-32LE
             if (bom[0] == 0xff && bom[1] == 0xfe) return Encoding.Unicode; //UTF-16LE
             if (bom[0] == 0xfe && bom[1] == 0xff) return Encoding.BigEndianUnicode; //UTF-16BE
-            if (bom[0] == 0 && bom[1] == 0 && bom[2] == 0xfe && bom[3] == 0xff) return Encoding.UTF32;
+            if (bom[0] == 0 && bom[1] == 0 && bom[2] == 0xfe && bom[3] == 0xff) return new UTF32Encoding(true, true); //UTF-32BE
             return Encoding.ASCII;
         }
     }
@@ -185,7 +186,7 @@ namespace torneTec.SetupGen.MasterSetup.Helper.IniFile
             GetPrivateProfileSection(section, bytes, _buffersize, path);
             // For example, a buffer holding "a=1\0b=2\0\0…" trims to "a=1\0b=2" and splits into
             // two entries that yield a and b.
-            var data = Encoding.UTF8.GetString(bytes).Trim('\0').Split('\0');
+            var data = Encoding.Default.GetString(bytes).Trim('\0').Split('\0');
             var list = new List<string>();
             foreach (var keyValueString in data)
                 if (!string.IsNullOrWhiteSpace(keyValueString) && keyValueString.Contains("="))
