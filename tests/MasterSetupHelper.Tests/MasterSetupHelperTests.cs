@@ -166,6 +166,10 @@ namespace MasterSetupHelper.Tests
             Assert.DoesNotContain("old 2", copied);
             Assert.Contains("new 1", copied);
             Assert.Equal(new[] { "pre 1" }, File.ReadAllLines(System.IO.Path.Combine(extra, "torneTec_PreMastersetup_T1.log")));
+
+            // the same folder written another way is no move: the logs stay as they are
+            DsLogFile.MoveLogFiles(target, target + System.IO.Path.DirectorySeparatorChar);
+            Assert.Equal(new[] { "pre 1" }, File.ReadAllLines(System.IO.Path.Combine(target, DsLogFile.PreMasterSetupLogName)));
         }
 
         [Fact]

@@ -9,6 +9,7 @@
  * swallowed; only AddLogfilePath throws.
  */
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -63,6 +64,9 @@ namespace torneTec.SetupGen.MasterSetup.Helper.LogFiles
         /// </summary>
         internal static string TimeStampForLogfileName { get; set; } = string.Empty;
 
+        /// <summary> Set by CopyAppendLogfiles when its copy or append fails. </summary>
+        private static bool copyAppendFailed;
+
         /// <summary>
         ///     Move the logfiles produced in <paramref name="sourceDir" /> to <paramref name="targetDir" />.
         /// </summary>
@@ -84,9 +88,11 @@ namespace torneTec.SetupGen.MasterSetup.Helper.LogFiles
                 return;
             }
 
-            // Identical folders, compared as text ignoring case, would make every file append onto
+            // Identical folders, compared as full paths ignoring case, would make every file append onto
             // itself and then be deleted, so the move is skipped.
-            if (sourceDir.Equals(targetDir, StringComparison.OrdinalIgnoreCase))
+            if (System.IO.Path.GetFullPath(sourceDir).TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar)
+                .Equals(System.IO.Path.GetFullPath(targetDir).TrimEnd(System.IO.Path.DirectorySeparatorChar, System.IO.Path.AltDirectorySeparatorChar),
+                    StringComparison.OrdinalIgnoreCase))
             {
                 Logger.Instance.LogTraceMessage(
                     "Skip moving log files. Reason: Logging sourceDir and logging targetDir are equal.");
@@ -116,13 +122,20 @@ namespace torneTec.SetupGen.MasterSetup.Helper.LogFiles
                 // Every file is appended before any source is deleted, and CopyAppendLogfiles
                 // catches its own exceptions, so this catch mostly sees failures from creating the
                 // target, listing files or deleting them.
-                foreach (var logFile in sourceDirectory.GetFiles("*.log")) CopyAppendLogfiles(logFile, targetDir);
+                var failedLogFiles = new List<string>();
+                foreach (var logFile in sourceDirectory.GetFiles("*.log"))
+                {
+                    copyAppendFailed = false;
+                    CopyAppendLogfiles(logFile, targetDir);
+                    if (copyAppendFailed) failedLogFiles.Add(logFile.Name);
+                }
 
                 // Recorded before the deletion pass so that AddLogfiles later reads the merged
                 // copies in the target folder.
                 CurrentLogDirToUse = targetDir;
 
-                foreach (var logFile in sourceDirectory.GetFiles("*.log")) logFile.Delete();
+                foreach (var logFile in sourceDirectory.GetFiles("*.log"))
+                    if (!failedLogFiles.Contains(logFile.Name)) logFile.Delete();
             }
             catch (Exception e)
             {
@@ -201,7 +214,7 @@ namespace torneTec.SetupGen.MasterSetup.Helper.LogFiles
         /// <param name="targetDir"> The path to move log files</param>
         internal static void CopyAppendLogfiles(FileInfo sourceFile, string targetDir)
         {
-            // Errors are swallowed, so the caller cannot tell a failed copy from a successful one.
+            // Errors are swallowed and only recorded in copyAppendFailed.
             try
             {
                 if (string.IsNullOrEmpty(targetDir))
@@ -261,7 +274,7 @@ namespace torneTec.SetupGen.MasterSetup.Helper.LogFiles
             }
             catch (Exception)
             {
-                // ignore
+                copyAppendFailed = true;
             }
         }
 
