@@ -62,7 +62,7 @@ namespace torneTec.SetupGen.MasterSetup.Helper.LogFiles
                             // Lines are streamed lazily and written with WriteLine, so every line,
                             // including the last, ends with Environment.NewLine whatever the
                             // source used.
-                            foreach (var line in File.ReadLines(sourceFile).Skip(lineOffset))
+                            foreach (var line in File.ReadLines(sourceFile, encoding).Skip(lineOffset))
                             {
                                 outputFile.WriteLine(line);
                             }
