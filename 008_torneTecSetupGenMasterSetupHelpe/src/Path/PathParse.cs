@@ -27,6 +27,8 @@ namespace torneTec.SetupGen.MasterSetup.Helper.Path
                 // Trailing backslashes are trimmed so that "C:\A\" and "C:\A" compare equal.
                 dir1 = dir1.TrimEnd(charsToTrim);
                 dir2 = dir2.TrimEnd(charsToTrim);
+                if (dir1.EndsWith(":")) dir1 += "\\";
+                if (dir2.EndsWith(":")) dir2 += "\\";
 
                 var directory1 = new DirectoryInfo(dir1);
                 var directory2 = new DirectoryInfo(dir2);
