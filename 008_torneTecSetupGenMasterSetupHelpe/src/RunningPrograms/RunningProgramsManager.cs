@@ -193,6 +193,10 @@ namespace torneTec.SetupGen.MasterSetup.Helper.RunningPrograms
                             // The loop goes on with the remaining processes after a failure.
                             errorOccured = false;
                         }
+                        finally
+                        {
+                            process.Dispose();
+                        }
                     }
                 }
             }
