@@ -167,11 +167,11 @@ namespace torneTec.SetupGen.MasterSetup.DataAccess
         /// <summary>
         /// Finds the row named ReducedPackageDB in CT_BS_Binaries and returns its Value stream as
         /// bytes, provided the row's Length column equals the stored stream size. If no row has
-        /// that name, the loop ends and the one-byte array created above is returned.
+        /// that name, the loop ends and null is returned.
         /// </summary>
         public static byte[] ReadCtBsBinariesFromMsiFile(string file)
         {
-            var result = new byte[1];
+            byte[] result = null;
             try
             {
                 using (var db = new Database(file, DatabaseOpenMode.ReadOnly))
