@@ -77,9 +77,9 @@ namespace torneTec.SetupGen.SetupGenDB
 
     public override bool Equals(object obj)
     {
-      // Throws InvalidCastException for another type; a null obj ends at the early
+      // Another type gives a null toObjectType, like a null obj; both end at the early
       // null-conditional checks while the strings hold their empty defaults.
-      var toObjectType = (BSAction)obj;
+      var toObjectType = obj as BSAction;
 
       if (this.Executable != toObjectType?.Executable)
       {

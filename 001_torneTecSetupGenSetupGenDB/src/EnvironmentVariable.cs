@@ -61,9 +61,9 @@ namespace torneTec.SetupGen.SetupGenDB
 
     public override bool Equals(object obj)
     {
-      // The cast throws InvalidCastException when obj is another type; a null obj passes the cast
-      // and the null-conditional checks below return false for it.
-      var toObjectType = (EnvironmentVariable)obj;
+      // Another type gives a null toObjectType, like a null obj, and the null-conditional checks
+      // below return false for it.
+      var toObjectType = obj as EnvironmentVariable;
 
       if (this.Name != toObjectType?.Name)
       {

@@ -52,9 +52,9 @@ namespace torneTec.SetupGen.SetupGenDB
 
     public override bool Equals(object obj)
     {
-      // Throws InvalidCastException for another type; a null obj ends at the first check while
+      // Another type gives a null toObjectType, like a null obj; it ends at the first check while
       // Arguments holds its "" default.
-      var toObjectType = (FileExtension)obj;
+      var toObjectType = obj as FileExtension;
 
       if (this.Arguments != toObjectType?.Arguments)
       {

@@ -69,9 +69,9 @@ namespace torneTec.SetupGen.SetupGenDB
     /// <param name="obj">FileInfo to compare result</param>
     public override bool Equals(object obj)
     {
-      // Throws InvalidCastException for another type; a null obj gives false at the first check
+      // Another type gives a null toObjectType, like a null obj; it gives false at the first check
       // because BrFileInfoName is never null unless set so.
-      var toObjectType = (FileInfo)obj;
+      var toObjectType = obj as FileInfo;
 
       if (this.BrFileInfoName != toObjectType?.BrFileInfoName)
       {

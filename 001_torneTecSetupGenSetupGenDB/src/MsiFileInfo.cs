@@ -88,9 +88,12 @@ namespace torneTec.SetupGen.SetupGenDB
     /// <param name="obj">FileInfo to compare result</param>
     public override bool Equals(object obj)
     {
-      // Throws InvalidCastException for another type; unlike the other records, a null obj throws
-      // NullReferenceException at the ArpEntry check instead of returning false.
-      var toObjectType = (MsiFileInfo)obj;
+      // Another type and a null obj return false.
+      var toObjectType = obj as MsiFileInfo;
+      if (toObjectType == null)
+      {
+        return false;
+      }
 
       if (this.ArpEntry == null)
       {

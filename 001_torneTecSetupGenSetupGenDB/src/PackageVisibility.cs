@@ -40,12 +40,17 @@ namespace torneTec.SetupGen.SetupGenDB
     }
 
     /// <summary>
-    /// Throws InvalidCastException for a non-PackageVisibility and NullReferenceException for null.
+    /// Returns false for a non-PackageVisibility and for null.
     /// Names compare ordinally and case-sensitively, and all four values must match.
     /// </summary>
     public override bool Equals(object obj)
     {
-      PackageVisibility packageVisibilityObject = (PackageVisibility)obj;
+      PackageVisibility packageVisibilityObject = obj as PackageVisibility;
+      if (packageVisibilityObject == null)
+      {
+        return false;
+      }
+
       if (this.ChildPackageName != packageVisibilityObject.ChildPackageName)
       {
         return false;

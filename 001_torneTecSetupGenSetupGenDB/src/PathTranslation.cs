@@ -52,12 +52,17 @@ namespace torneTec.SetupGen.SetupGenDB
     }
 
     /// <summary>
-    /// Throws InvalidCastException for objects of another type and NullReferenceException for null.
+    /// Returns false for objects of another type and for null.
     /// Strings compare ordinally and are case-sensitive.
     /// </summary>
     public override bool Equals(object obj)
     {
-      PathTranslation pathTranslationObject = (PathTranslation)obj;
+      PathTranslation pathTranslationObject = obj as PathTranslation;
+      if (pathTranslationObject == null)
+      {
+        return false;
+      }
+
       if (this.BrDirName != pathTranslationObject.BrDirName)
       {
         return false;
