@@ -91,11 +91,10 @@ namespace torneTec.SetupGen.SetupGenDB
       return ((IFileExtension)this).ToString();
     }
 
-    /* nothing to do because we use the default implementation of the base type */
+    /* hashes the extension, which Equals compares */
     public override int GetHashCode()
     {
-      // Hashing is per instance, so equal records may hash differently.
-      return base.GetHashCode();
+      return this.Extension?.GetHashCode() ?? 0;
     }
 
     #endregion

@@ -171,11 +171,10 @@ namespace torneTec.SetupGen.SetupGenDB
       return ((IMsiFileInfo)this).ToString();
     }
 
-    /* nothing to do because we use the default implementation of the base type */
+    /* hashes the name, which Equals compares */
     public override int GetHashCode()
     {
-      // Hashing is per instance, so equal records may hash differently.
-      return base.GetHashCode();
+      return this.Name?.GetHashCode() ?? 0;
     }
 
     #endregion

@@ -443,7 +443,7 @@ namespace torneTec.SetupGen.SetupGenDB
 
     public override int GetHashCode()
     {
-      return base.GetHashCode();
+      return this.ServiceName?.GetHashCode() ?? 0;
     }
 
     #region Implementation of IServiceDefinition

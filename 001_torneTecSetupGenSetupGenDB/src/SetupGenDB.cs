@@ -2172,9 +2172,8 @@ namespace torneTec.SetupGen.SetupGenDB
         ///</summary>
         public override int GetHashCode()
         {
-            // Equals compares values, but this hash is the object's identity hash, so two equal
-            // instances can give different hashes.
-            return base.GetHashCode();
+            // Built from the name, which Equals compares, so equal instances hash alike.
+            return this.Name?.GetHashCode() ?? 0;
         }
 
         #region ISetupGenDB members
