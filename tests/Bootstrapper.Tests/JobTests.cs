@@ -15,7 +15,7 @@ namespace Bootstrapper.Tests
     public class JobTests
     {
         [Fact]
-        public void J1_InstallWritesArpEntryStateFileHistoryAndRunsActions()
+        public void InstallWritesArpEntryStateFileHistoryAndRunsActions()
         {
             Media media = Sandbox.MakeMedia();
             string log = media.Install();
@@ -32,7 +32,7 @@ namespace Bootstrapper.Tests
         }
 
         [Fact]
-        public void J3_ModifyReconfiguresFromSavedState()
+        public void ModifyReconfiguresFromSavedState()
         {
             Media media = Sandbox.MakeMedia();
             media.Install();
@@ -44,7 +44,7 @@ namespace Bootstrapper.Tests
         }
 
         [Fact]
-        public void J4_RepairReinstallsEveryPackage()
+        public void RepairReinstallsEveryPackage()
         {
             Media media = Sandbox.MakeMedia();
             media.Install();
@@ -56,7 +56,7 @@ namespace Bootstrapper.Tests
         }
 
         [Fact]
-        public void J5_UninstallRemovesProductAndZipsLeftovers()
+        public void UninstallRemovesProductAndZipsLeftovers()
         {
             Media media = Sandbox.MakeMedia();
             media.Install();
@@ -79,7 +79,7 @@ namespace Bootstrapper.Tests
         }
 
         [Fact]
-        public void J6_CascadedChildSetupIsInstalledByItsParent()
+        public void CascadedChildSetupIsInstalledByItsParent()
         {
             Media child = Sandbox.MakeMedia();
             Media parent = Sandbox.MakeMedia(childMedia: child.MediaPath);
@@ -93,7 +93,7 @@ namespace Bootstrapper.Tests
         }
 
         [Fact]
-        public void J7_ExternalActionOutputSetsAPropertyALaterActionUses()
+        public void ExternalActionOutputSetsAPropertyALaterActionUses()
         {
             Media media = Sandbox.MakeMedia("Greet|[_BsInstall]|0|greet.sh|[DSTARGETDIR]|||1|0|20|0\n"
                                             + "ColorDir|[_BsInstall]|0|General|CreateFolder;-folder [DSTARGETDIR]/[WIDGET_COLOR]|||1|1|120|1");
@@ -107,7 +107,7 @@ namespace Bootstrapper.Tests
         }
 
         [Fact]
-        public void J9_ProgressGoesToTheParentPipes()
+        public void ProgressGoesToTheParentPipes()
         {
             Media media = Sandbox.MakeMedia();
             // Mono's pipes are sockets in the temp folder unless named by a full path.
@@ -132,7 +132,7 @@ namespace Bootstrapper.Tests
         }
 
         [Fact]
-        public void J10_VerboseTurnsOnTheFullMsiLog()
+        public void VerboseTurnsOnTheFullMsiLog()
         {
             Media media = Sandbox.MakeMedia();
             string log = media.Install("--verbose");
