@@ -88,9 +88,12 @@ namespace torneTec.SetupGen.SetupGenDB
     /// <param name="obj">FileInfo to compare result</param>
     public override bool Equals(object obj)
     {
-      // Throws InvalidCastException for another type; unlike the other records, a null obj throws
-      // NullReferenceException at the ArpEntry check instead of returning false.
-      var toObjectType = (MsiFileInfo)obj;
+      // Another type and a null obj return false.
+      var toObjectType = obj as MsiFileInfo;
+      if (toObjectType == null)
+      {
+        return false;
+      }
 
       if (this.ArpEntry == null)
       {
@@ -168,11 +171,10 @@ namespace torneTec.SetupGen.SetupGenDB
       return ((IMsiFileInfo)this).ToString();
     }
 
-    /* nothing to do because we use the default implementation of the base type */
+    /* hashes the name, which Equals compares */
     public override int GetHashCode()
     {
-      // Hashing is per instance, so equal records may hash differently.
-      return base.GetHashCode();
+      return this.Name?.GetHashCode() ?? 0;
     }
 
     #endregion

@@ -40,12 +40,17 @@ namespace torneTec.SetupGen.SetupGenDB
     }
 
     /// <summary>
-    /// Throws InvalidCastException for a non-PackageVisibility and NullReferenceException for null.
+    /// Returns false for a non-PackageVisibility and for null.
     /// Names compare ordinally and case-sensitively, and all four values must match.
     /// </summary>
     public override bool Equals(object obj)
     {
-      PackageVisibility packageVisibilityObject = (PackageVisibility)obj;
+      PackageVisibility packageVisibilityObject = obj as PackageVisibility;
+      if (packageVisibilityObject == null)
+      {
+        return false;
+      }
+
       if (this.ChildPackageName != packageVisibilityObject.ChildPackageName)
       {
         return false;
@@ -76,7 +81,15 @@ namespace torneTec.SetupGen.SetupGenDB
 
     public override int GetHashCode()
     {
-      return base.GetHashCode();
+      unchecked
+      {
+        int hash = 17;
+        hash = (hash * 31) + (this.childPackageName == null ? 0 : this.childPackageName.GetHashCode());
+        hash = (hash * 31) + this.isOptional.GetHashCode();
+        hash = (hash * 31) + this.isRequired.GetHashCode();
+        hash = (hash * 31) + (this.parentPackageName == null ? 0 : this.parentPackageName.GetHashCode());
+        return hash;
+      }
     }
 
     #region Implementation of IPackageVisibility

@@ -52,12 +52,17 @@ namespace torneTec.SetupGen.SetupGenDB
     }
 
     /// <summary>
-    /// Throws InvalidCastException for objects of another type and NullReferenceException for null.
+    /// Returns false for objects of another type and for null.
     /// Strings compare ordinally and are case-sensitive.
     /// </summary>
     public override bool Equals(object obj)
     {
-      PathTranslation pathTranslationObject = (PathTranslation)obj;
+      PathTranslation pathTranslationObject = obj as PathTranslation;
+      if (pathTranslationObject == null)
+      {
+        return false;
+      }
+
       if (this.BrDirName != pathTranslationObject.BrDirName)
       {
         return false;
@@ -88,7 +93,15 @@ namespace torneTec.SetupGen.SetupGenDB
 
     public override int GetHashCode()
     {
-      return base.GetHashCode();
+      unchecked
+      {
+        int hash = 17;
+        hash = (hash * 31) + (this.BrDirName == null ? 0 : this.BrDirName.GetHashCode());
+        hash = (hash * 31) + (this.MSIPropertyName == null ? 0 : this.MSIPropertyName.GetHashCode());
+        hash = (hash * 31) + this.PathTranslationSequence;
+        hash = (hash * 31) + (this.ReplacementPath == null ? 0 : this.ReplacementPath.GetHashCode());
+        return hash;
+      }
     }
 
     #region IPathTranslation Members
