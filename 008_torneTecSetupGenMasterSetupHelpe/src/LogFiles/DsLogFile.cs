@@ -64,9 +64,6 @@ namespace torneTec.SetupGen.MasterSetup.Helper.LogFiles
         /// </summary>
         internal static string TimeStampForLogfileName { get; set; } = string.Empty;
 
-        /// <summary> Set by CopyAppendLogfiles when its copy or append fails. </summary>
-        private static bool copyAppendFailed;
-
         /// <summary>
         ///     Move the logfiles produced in <paramref name="sourceDir" /> to <paramref name="targetDir" />.
         /// </summary>
@@ -125,9 +122,7 @@ namespace torneTec.SetupGen.MasterSetup.Helper.LogFiles
                 var failedLogFiles = new List<string>();
                 foreach (var logFile in sourceDirectory.GetFiles("*.log"))
                 {
-                    copyAppendFailed = false;
-                    CopyAppendLogfiles(logFile, targetDir);
-                    if (copyAppendFailed) failedLogFiles.Add(logFile.Name);
+                    if (!CopyAppendLogfiles(logFile, targetDir)) failedLogFiles.Add(logFile.Name);
                 }
 
                 // Recorded before the deletion pass so that AddLogfiles later reads the merged
@@ -212,16 +207,16 @@ namespace torneTec.SetupGen.MasterSetup.Helper.LogFiles
         /// </summary>
         /// <param name="sourceFile"> The source file, in our case torneTec_PreMastersetup.log or torneTec_MasterSetup.log </param>
         /// <param name="targetDir"> The path to move log files</param>
-        internal static void CopyAppendLogfiles(FileInfo sourceFile, string targetDir)
+        internal static bool CopyAppendLogfiles(FileInfo sourceFile, string targetDir)
         {
-            // Errors are swallowed and only recorded in copyAppendFailed.
+            // Errors are swallowed; false tells the caller that the copy or append failed.
             try
             {
                 if (string.IsNullOrEmpty(targetDir))
-                    return;
+                    return true;
 
                 if (sourceFile == null)
-                    return;
+                    return true;
 
                 var targetLogFile = new FileInfo(System.IO.Path.Combine(targetDir, sourceFile.Name));
 
@@ -271,10 +266,12 @@ namespace torneTec.SetupGen.MasterSetup.Helper.LogFiles
                         }
                     }
                 }
+
+                return true;
             }
             catch (Exception)
             {
-                copyAppendFailed = true;
+                return false;
             }
         }
 
