@@ -452,6 +452,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 logDir = torneTec.SetupGen.Helpers.Filesystem.EndWithPathSeperator(logDir);
                 try
                 {
+                    var failedLogFiles = new List<string>();
                     foreach (FileInfo logFile in working.GetFiles("*.log"))  
                     {   
                         try
@@ -461,12 +462,13 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                         catch (Exception e)
                         {
                         	Console.WriteLine(e.Message);
+                            failedLogFiles.Add(logFile.Name);
                         }
                     }
-                    // Files are deleted only after both copies, so a failed copy still leaves the
-                    // source. An error in this block stops the cleanup quietly.
+                    // Files are deleted only after both copies, and a file whose copy to the
+                    // logging folder failed stays. An error in this block stops the cleanup quietly.
                     System.Threading.Thread.Sleep(2000);
-                    foreach (FileInfo logFile in working.GetFiles("*.log"))
+                    foreach (FileInfo logFile in working.GetFiles("*.log").Where(f => !failedLogFiles.Contains(f.Name)))
                     {
                         logFile.IsReadOnly = false;
                         logFile.Delete();
