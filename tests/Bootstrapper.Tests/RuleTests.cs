@@ -58,6 +58,16 @@ namespace Bootstrapper.Tests
         }
 
         [Fact]
+        public void VitalInternalActionThatThrowsStopsTheSetup()
+        {
+            Media media = Sandbox.MakeMedia(extraActions: "Unknown|1|0|NoSuchFunction|x|||1|0|20|1");
+            string log = media.Install();
+
+            Assert.Contains("Error while executing internal action \"Unknown\"", log);
+            Assert.DoesNotContain("torneTec " + media.Name, Sandbox.StandIn("products.txt"));
+        }
+
+        [Fact]
         public void AnotherInstanceNeedsTransformations()
         {
             Media single = Sandbox.MakeMedia(transformations: "0");

@@ -537,6 +537,12 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores {
                                                         actionToExecute.Name, e.Message );
 
                             Logger.Instance.LogErrorMessage( "Stack trace: {0}", Logger.Instance.GetFullStackTrace( e ) );
+
+                            if (actionToExecute.IsVital) {
+                                Logger.Instance.LogErrorMessage( "Internal BS Action is marked as vital. Can't continue." );
+                                cancelSetup = true;
+                                break;
+                            }
                         }
                     } else {
                         // Start the action and get the results or throw exceptions
