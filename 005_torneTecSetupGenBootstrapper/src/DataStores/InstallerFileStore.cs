@@ -1516,6 +1516,7 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores
                 ErrorState.ExecuteErrorLevel_4 = -1000;
                 Logger.Instance.LogErrorMessage("Error on MsiEndTransaction(): commit: {0} (0x{0:x8})", msiResult);
                 Logger.Instance.LogErrorMessage("MSI Message: {0}.", Msi.MsiErrorMessage(msiResult));
+                throw new MsiInstallException("Error on ending the MSI uninstall sequence: 0x" + msiResult.ToString("x8"));
             }
 
             Helpers.RemovePathExtensionRegistryValue();
