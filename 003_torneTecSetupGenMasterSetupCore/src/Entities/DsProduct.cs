@@ -71,8 +71,8 @@ namespace torneTec.SetupGen.MasterSetup.Core.Entities
 
         /// <summary>
         /// Looks for a supported entry whose name matches the current OS. An exact service pack
-        /// match returns with that entry's warning. A newer required service pack still counts as
-        /// compatible but with a warning, and the loop keeps looking for an exact match.
+        /// match returns with that entry's warning. A newer installed service pack than the listed one
+        /// still counts as compatible but with a warning, and the loop keeps looking for an exact match.
         /// </summary>
         public void SetPreconditionFlags()
         {
@@ -91,7 +91,7 @@ namespace torneTec.SetupGen.MasterSetup.Core.Entities
                     return;
                 }
 
-                if (DsTargetSystemInformations.Instance.OsServicePackMajor < suppServicePack)
+                if (DsTargetSystemInformations.Instance.OsServicePackMajor > suppServicePack)
                 {
                     this.IsOsCompatible = true;
                     this.OsWarn = true; 
