@@ -483,7 +483,9 @@ namespace Tornetec.Regfree.Utilities
                 {
                     lock (this)
                     {
-                        regasmThreadsRunning++;
+                        // The first job of a new round makes the wait block again.
+                        if (regasmThreadsRunning++ == 0)
+                            regasmThreadsSync.Reset();
                     }
 
                     // ThreadPool threads are background threads. Usually
