@@ -147,8 +147,7 @@ namespace Tornetec.SetupGen.Logging
             if ((logMode & Modes.All) == Modes.All)
             {
                 // The console target is added before the file names are checked. If a check
-                // throws, logConfig already holds the console rule, but LogManager.Configuration
-                // has not been assigned yet.
+                // throws, logConfig already holds the console rule, but no logger uses it yet.
                 EnableConsoleLogging();
                 if (fileName == null)
                 {
@@ -220,12 +219,11 @@ namespace Tornetec.SetupGen.Logging
                 }
             }
 
-            // Assigning the configuration activates every target and rule collected so far. The
-            // logger is fetched after this so that it uses them.
-            NLog.LogManager.Configuration = logConfig;
+            // A factory of this instance's own activates every target and rule collected so far, so
+            // another instance's Init does not replace them.
             // className is used only as the logger name. It shows up in the console output through
             // ${logger}.
-            logger = LogManager.GetLogger(className);
+            logger = new LogFactory(logConfig).GetLogger(className);
         }
 
         /// <summary>
@@ -305,8 +303,7 @@ namespace Tornetec.SetupGen.Logging
                 }
             }
 
-            NLog.LogManager.Configuration = logConfig;
-            logger = LogManager.GetLogger(className);
+            logger = new LogFactory(logConfig).GetLogger(className);
         }
 
         /// <summary>
@@ -318,8 +315,7 @@ namespace Tornetec.SetupGen.Logging
             EnableConsoleLogging();
             EnableXmlLogging(filename);
 
-            NLog.LogManager.Configuration = logConfig;
-            logger = LogManager.GetLogger(className);
+            logger = new LogFactory(logConfig).GetLogger(className);
         }
 
         #region Logging methods
@@ -1741,7 +1737,7 @@ namespace Tornetec.SetupGen.Logging
 
             logConfig.AddTarget("xml", targetXmlFile);
             // The layout is set after the target is added to the configuration; it is in place
-            // before LogManager.Configuration is assigned in Init.
+            // before Init hands the configuration to the logger's factory.
             targetXmlFile.Layout = new SetupGenLog4JXmlEventLayout();
 
             // Always final and always added last among the rules this class builds, so it ends
