@@ -432,15 +432,16 @@ namespace Tornetec.SetupGen.Logging
         public void SetLoglevel(Modes logmode, LogLevel logLevel)
         {
             // Each selected mode replaces its own rule: the old rule is removed and a new one is
-            // added with the same target. The new rule is added at the end of the rule list and is
-            // not marked final, so any final flag the file or XML rule had is dropped and rule
-            // order can change. A mode whose target was never enabled gets a rule with a null
-            // target.
+            // inserted at its place with the same target, so a final rule behind it still comes
+            // after it. The new rule is not marked final, so any final flag the file or XML rule
+            // had is dropped. A mode whose target was never enabled gets a rule with a null
+            // target at the end of the rule list.
             if ((logmode & Modes.Console) == Modes.Console)
             {
+                var position = this.logConfig.LoggingRules.IndexOf(this.logRuleConsole);
                 this.logConfig.LoggingRules.Remove(this.logRuleConsole);
                 this.logRuleConsole = new LoggingRule("*", logLevel, this.targetConsole);
-                this.logConfig.LoggingRules.Add(this.logRuleConsole);
+                this.logConfig.LoggingRules.Insert(position < 0 ? this.logConfig.LoggingRules.Count : position, this.logRuleConsole);
                 // The configuration is reassigned and reloaded after every change, so NLog
                 // re-evaluates which rules apply to already created loggers.
                 NLog.LogManager.Configuration = this.logConfig;
@@ -449,18 +450,20 @@ namespace Tornetec.SetupGen.Logging
 
             if ((logmode & Modes.File) == Modes.File)
             {
+                var position = this.logConfig.LoggingRules.IndexOf(this.logRuleFile);
                 this.logConfig.LoggingRules.Remove(this.logRuleFile);
                 this.logRuleFile = new LoggingRule("*", logLevel, this.targetFile);
-                this.logConfig.LoggingRules.Add(this.logRuleFile);
+                this.logConfig.LoggingRules.Insert(position < 0 ? this.logConfig.LoggingRules.Count : position, this.logRuleFile);
                 NLog.LogManager.Configuration = this.logConfig;
                 NLog.LogManager.Configuration.Reload();
             }
 
             if ((logmode & Modes.XmlFile) == Modes.XmlFile)
             {
+                var position = this.logConfig.LoggingRules.IndexOf(this.logRuleXml);
                 this.logConfig.LoggingRules.Remove(this.logRuleXml);
                 this.logRuleXml = new LoggingRule("*", logLevel, this.targetXmlFile);
-                this.logConfig.LoggingRules.Add(this.logRuleXml);
+                this.logConfig.LoggingRules.Insert(position < 0 ? this.logConfig.LoggingRules.Count : position, this.logRuleXml);
                 NLog.LogManager.Configuration = this.logConfig;
                 NLog.LogManager.Configuration.Reload();
             }

@@ -27,13 +27,18 @@ namespace Logging.Tests
             var second = Path.Combine(dir, "second.log");
             var log = new LoggerNonSingleton();
             log.Init(Modes.Console | Modes.File, first, "torneTec_Setup", null);
+            var other = new LoggerNonSingleton();
+            other.Init(Modes.File, Path.Combine(dir, "other.log"), "other", null);
 
             log.LogInfoMessage("before");
+            other.LogInfoMessage("other");
             log.SetNewLoggingFile(second);
             log.LogErrorMessage(3, "after {0}", "move");
             LogManager.Flush();
 
             Assert.Equal(second, log.LogFile);
+            Assert.Contains("before", File.ReadAllText(first));
+            Assert.DoesNotContain("before", File.ReadAllText(Path.Combine(dir, "other.log")));
             Assert.DoesNotContain("after", File.ReadAllText(first));
             Assert.Contains("3\tError\tafter move", File.ReadAllText(second));
         }
@@ -61,6 +66,12 @@ namespace Logging.Tests
             var data = ev.Descendants(l4j + "data").ToDictionary(d => (string)d.Attribute("name"), d => (string)d.Attribute("value"));
             Assert.Equal("7", data["MessageId"]);
             Assert.Equal("Install", data["DsCategory"]);
+
+            // A new level keeps the file rule ahead of the final XML rule.
+            log.SetLoglevel(Modes.File, LogLevel.Trace);
+            log.LogInfoMessage("info kept");
+            LogManager.Flush();
+            Assert.Contains("info kept", File.ReadAllText(file));
         }
     }
 }
