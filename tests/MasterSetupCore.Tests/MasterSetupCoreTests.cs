@@ -173,6 +173,14 @@ namespace MasterSetupCore.Tests
             Assert.False(DsEntitySerialization.SerializeEntity<DsBootStrapperInput>(file, new DsUserInputProduct()));
 
             Assert.Equal(new Guid(TestMedia.MainProductCode), DsEntitySerialization.DeSerializeEntity<DsBootStrapperInput>(file).MainProductCode);
+
+            // A file another program holds open can't be backed up: the call fails and leaves it as it was.
+            using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.None))
+            {
+                Assert.False(DsEntitySerialization.SerializeEntity<DsBootStrapperInput>(file, new DsBootStrapperInput { MainProductCode = Guid.NewGuid() }));
+            }
+
+            Assert.Equal(new Guid(TestMedia.MainProductCode), DsEntitySerialization.DeSerializeEntity<DsBootStrapperInput>(file).MainProductCode);
             Assert.Throws<FileNotFoundException>(() => DsEntitySerialization.DeSerializeEntity<DsBootStrapperInput>(file + ".missing"));
         }
 

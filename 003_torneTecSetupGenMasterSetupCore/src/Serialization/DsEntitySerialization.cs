@@ -20,24 +20,26 @@ namespace torneTec.SetupGen.MasterSetup.Core.Serialization
       // back up the existing file before altering it
       string backupfile = file + ".bak";
 
-      // Clears a read-only flag on the old backup so the overwrite copy below does not fail.
-      if (File.Exists(backupfile))
-      {
-        // only existing files can be set attributes to normal
-        File.SetAttributes(backupfile, FileAttributes.Normal);
-      }
-
-      if (File.Exists(file))
-      {
-        File.Copy(file, backupfile, true);
-      }
-
       bool result = true;
+      bool fileTruncated = false;
 
       try
       {
+        // Clears a read-only flag on the old backup so the overwrite copy below does not fail.
+        if (File.Exists(backupfile))
+        {
+          // only existing files can be set attributes to normal
+          File.SetAttributes(backupfile, FileAttributes.Normal);
+        }
+
+        if (File.Exists(file))
+        {
+          File.Copy(file, backupfile, true);
+        }
+
         using (var stream = new FileStream(file, FileMode.Create))
         {
+          fileTruncated = true;
           XmlWriterSettings settings = new XmlWriterSettings
           {
             Indent = true,
@@ -53,9 +55,9 @@ namespace torneTec.SetupGen.MasterSetup.Core.Serialization
       }
       catch (Exception ex)
       {
-        // FileMode.Create has already truncated the file, so restoring from the backup recovers
-        // the previous contents.
-        if (File.Exists(backupfile))
+        // Once FileMode.Create has truncated the file, restoring from the backup recovers the
+        // previous contents; a failed backup leaves the file untouched.
+        if (fileTruncated && File.Exists(backupfile))
         {
           // change read only attribute set
           File.SetAttributes(file, FileAttributes.Normal);
