@@ -949,10 +949,10 @@ namespace torneTec.SetupGen.Bootstrapper.DataStores {
 
                         // featureResults
                         if (0 != features.Length) {
-                            if (features.ToString().Equals( "all", StringComparison.OrdinalIgnoreCase )) {
+                            if (features.ToString().TrimEnd().Equals( "all", StringComparison.OrdinalIgnoreCase )) {
                                 // special feature string: complete feature set
                                 actionResults.Append( features.ToString() );
-                            } else if (features.ToString().Equals( "custom", StringComparison.OrdinalIgnoreCase )) {
+                            } else if (features.ToString().TrimEnd().Equals( "custom", StringComparison.OrdinalIgnoreCase )) {
                                 // special feature string: complete custom set
                                 actionResults.Append( features.ToString() );
                             } else {
