@@ -79,8 +79,8 @@ namespace Tornetec.Regfree.Utilities
             get
             {
                 // The report is a header line, then a column heading line built from referenceName
-                // and referencerName, then one line per requester and missing name, with the
-                // requester passed first and the missing name second. With no inconsistency the
+                // and referencerName, then one line per missing name and requester, with the
+                // missing name passed first and the requester second. With no inconsistency the
                 // report is the empty string.
                 if (this.HasInconsistency)
                 {
@@ -92,7 +92,7 @@ namespace Tornetec.Regfree.Utilities
                     {
                         foreach (var item in missingMapping.Value)
                         {
-                            result.AppendFormat(Resources.ReferenceCheckResultLine, item, missingMapping.Key, this.LineEnding);
+                            result.AppendFormat(Resources.ReferenceCheckResultLine, missingMapping.Key, item, this.LineEnding);
                         }
                     }
 
